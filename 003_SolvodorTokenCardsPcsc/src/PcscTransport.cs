@@ -6,7 +6,7 @@ namespace Solvodor.Token.Cards.Pcsc;
 /// Транспорт к смарт-карте через PC/SC напрямую (без .NET-обёртки): считыватели,
 /// карты и смарт-карты macOS PKI работают одинаково на Windows/Linux/macOS.
 /// </summary>
-public sealed class PcscTransport : IApduTransport
+public sealed class PcscTransport : IApduTransport, IDisposable
 {
     private nint _ctx;
     private nint _card;

@@ -18,7 +18,7 @@ namespace Bootstrap;
 public sealed class CryptoRequestHandler
 {
     private readonly CertificateService _certStore;
-    private readonly TokenCertificateSource _tokens;
+    private readonly TokenCertificateStore _tokens;
     private readonly CardCertificateLocator _cardCerts;
     private readonly CryptoService _crypto;
     private readonly LicenseManager _license;
@@ -40,7 +40,7 @@ public sealed class CryptoRequestHandler
 
     public CryptoRequestHandler(
         CertificateService certStore,
-        TokenCertificateSource tokens,
+        TokenCertificateStore tokens,
         CardCertificateLocator cardCerts,
         CryptoService crypto,
         LicenseManager license,
@@ -70,7 +70,7 @@ public sealed class CryptoRequestHandler
 
         if (!exemptFromLicense && !IsFromSupportedBrowser(request.SenderOrigin))
         {
-            if (!_license.IsLicenseValid() || !_license.IsOriginAllowed(request.SenderOrigin))
+            if (!_license.IsLicenseValid || !_license.IsOriginAllowed(request.SenderOrigin))
                 TryLoadLicenseFromOrigin(request.SenderOrigin);
             try { _license.EnsureValid(); }
             catch (LicenseException ex)
@@ -162,7 +162,7 @@ public sealed class CryptoRequestHandler
         var seenThumbprints = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         try
         {
-            foreach (var cert in _tokens.GetCertificates())
+            foreach (var cert in _tokens.ListAllCertificates())
                 AddUnique(cert);
             foreach (var cert in _cardCerts.ListCertificates())
                 AddUnique(cert);
@@ -212,7 +212,7 @@ public sealed class CryptoRequestHandler
 
     private X509Certificate2 ResolveCertificate(string thumbprint, out string source, string? deviceId = null)
     {
-        var tokenHit = _tokens.FindByThumbprint(thumbprint);
+        var tokenHit = _tokens.FindCertificateByThumbprint(thumbprint);
         if (tokenHit is not null)
         {
             source = tokenHit.Value.Item2;
@@ -242,7 +242,7 @@ public sealed class CryptoRequestHandler
             return CryptoResponse.Fail(request.RequestId, StringResources.GetString42());
 
         var dataBytes = Convert.FromBase64String(p.DataBase64);
-        using var key = TokenSessionFactory.Create(p.Thumbprint, p.Pin, p.DeviceId);
+        using var key = SigningKeyProvider.OpenSigningKey(p.Thumbprint, p.Pin, p.DeviceId);
         var signingKey = new SigningKey(key.GetCertificate(), key.GetAsymmetricKey(), key.IsKeyOwned());
 
         // Dispatch to the format-specific signer.
@@ -285,7 +285,7 @@ public sealed class CryptoRequestHandler
             return CryptoResponse.Fail(request.RequestId, StringResources.GetString42());
 
         var dataBytes = Convert.FromBase64String(p.DataBase64);
-        using var key = TokenSessionFactory.Create(p.Thumbprint, p.Pin, p.DeviceId);
+        using var key = SigningKeyProvider.OpenSigningKey(p.Thumbprint, p.Pin, p.DeviceId);
         if (key.GetAsymmetricKey() is not RSA rsa)
             return CryptoResponse.Fail(request.RequestId, StringResources.GetString45());
 
@@ -391,7 +391,7 @@ public sealed class CryptoRequestHandler
         if (p is null)
             return Task.FromResult(CryptoResponse.Fail(request.RequestId, StringResources.GetString42()));
 
-        var tokens = _tokens.GetTokens(p.Pkcs11Library);
+        var tokens = _tokens.ListTokens(p.Pkcs11Library);
         return Task.FromResult(CryptoResponse.Ok(request.RequestId, new { tokens }));
     }
 

@@ -74,7 +74,7 @@ public sealed class CryptoService
 
         // Reached when probing found no key or threw NotSupportedException; other exceptions from
         // the probe propagate.
-        using var opened = TokenSessionFactory.Lookup(thumbprint, effectivePin, null);
+        using var opened = SigningKeyProvider.OpenSigningKey(thumbprint, effectivePin, null);
         if (opened.GetAsymmetricKey() is not RSA rsa)
         {
             throw new System.InvalidOperationException(StringResources.GetString58());

@@ -2,7 +2,6 @@ using System.Text.Json;
 using Solvodor.Crypto.Core;
 using Microsoft.Extensions.Logging;
 using System.Security.Cryptography.X509Certificates;
-using Solvodor.Crypto.Core.Models;
 using Solvodor.Crypto.NativeHost.Protocol;
 using Microsoft.Extensions.Logging.Console;
 namespace Bootstrap;
@@ -30,7 +29,7 @@ internal class Program
         var host = new NativeMessagingHost(
             new CryptoRequestHandler(
                 new CertificateService(loggerFactory.CreateLogger<CertificateService>()),
-                new TokenCertificateSource(loggerFactory.CreateLogger<TokenCertificateSource>()),
+                new TokenCertificateStore(loggerFactory.CreateLogger<TokenCertificateStore>()),
                 new CardCertificateLocator(loggerFactory.CreateLogger<CardCertificateLocator>()),
                 new CryptoService(),
                 licenseManager,

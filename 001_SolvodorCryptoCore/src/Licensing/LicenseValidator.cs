@@ -25,15 +25,18 @@ public sealed class LicenseValidator(ILicenseKeyProvider keys)
             throw new LicenseException("Неверный формат лицензии");
 
         var payloadPart = token[..dot];
-        var sigBytes = Base64UrlDecode(token[(dot + 1)..]);
-        var payload = Base64UrlDecode(payloadPart);
+        byte[] sigBytes, payload;
+        try { sigBytes = Base64UrlDecode(token[(dot + 1)..]); payload = Base64UrlDecode(payloadPart); }
+        catch (FormatException) { throw new LicenseException("Неверный формат лицензии"); }
 
         // The payload is parsed before its signature is checked, because the key id needed for the
         // check is inside it. Nothing from claims is trusted until the signature passes.
-        var claims = JsonSerializer.Deserialize<LicenseClaims>(payload, Json)
-                     ?? throw new LicenseException("Ошибка разбора лицензии");
+        LicenseClaims? claims;
+        try { claims = JsonSerializer.Deserialize<LicenseClaims>(payload, Json); }
+        catch (JsonException) { claims = null; }
+        if (claims is null) throw new LicenseException("Ошибка разбора лицензии");
 
-        var pem = await keys.GetPublicKeyPemAsync(claims.KeyId, ct)
+        var pem = await keys.GetPublicKeyPemAsync(claims.KeyId ?? "", ct)
                   ?? throw new LicenseException($"Неизвестный ключ лицензии: {claims.KeyId}");
 
         using var rsa = RSA.Create();

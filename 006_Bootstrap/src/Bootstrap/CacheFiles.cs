@@ -10,7 +10,7 @@ namespace Bootstrap;
 public static class CacheFiles
 {
     private static readonly string Folder = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Security", "licenses");
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Security", "licenses");
 
     /// <summary>The token cached for the origin, or null when there is none.</summary>
     public static string? ReadCache(string? origin)
@@ -30,7 +30,7 @@ public static class CacheFiles
     public static void RemoveCache(string? origin)
     {
         var path = PathFor(origin);
-        if (path is not null) File.Delete(path);
+        if (path is not null && File.Exists(path)) File.Delete(path);
     }
 
     // One file per origin, named by the SHA-256 of the origin so any origin text is a safe name.

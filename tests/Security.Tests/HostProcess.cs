@@ -123,6 +123,17 @@ internal static class TestCerts
     public static string PfxBase64(X509Certificate2 cert) =>
         Convert.ToBase64String(cert.Export(X509ContentType.Pfx, Password));
 
+    /// <summary>
+    /// Trusts the certificate as a root of the host's user (CurrentUser/Root, beside My): XML
+    /// verification also checks the signer's chain. A running host reads the roots once.
+    /// </summary>
+    public static void TrustAsRoot(HostProcess host, X509Certificate2 cert)
+    {
+        var root = Directory.CreateDirectory(Path.Combine(host.Home, ".dotnet", "corefx", "cryptography", "x509stores", "root"));
+        using var publicOnly = X509CertificateLoader.LoadCertificate(cert.RawData);
+        File.WriteAllBytes(Path.Combine(root.FullName, cert.Thumbprint + ".pfx"), publicOnly.Export(X509ContentType.Pkcs12));
+    }
+
     /// <summary>Imports a fresh certificate into the host's store and returns it.</summary>
     public static X509Certificate2 Import(HostProcess host, string subject = "CN=Test Signer, O=Tests")
     {

@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Common;
@@ -18,6 +19,10 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
     /// the returned holder.
     /// </summary>
     private static readonly Pkcs11InteropFactories Pkcs11Factories = new();
+
+    // Pkcs11Interop imports dlopen from "libdl"; glibc 2.34 and later ship only libdl.so.2.
+    static TokenCertificateStore() => NativeLibrary.SetDllImportResolver(typeof(IPkcs11Library).Assembly,
+        (name, _, _) => name == "libdl" && OperatingSystem.IsLinux() ? NativeLibrary.Load("libdl.so.2") : IntPtr.Zero);
 
     /// <summary>
     /// Only OpenSigningKeyWithPin throws this, and only OpenSigningKeyByThumbprint catches it, to

@@ -1,0 +1,41 @@
+using Common;
+
+namespace Security.Tests;
+
+public class PadesTests
+{
+    /// <summary>A one-page PDF with a line of text.</summary>
+    internal static string MakePdf()
+    {
+        using var document = new PdfSharp.Pdf.PdfDocument();
+        var page = document.AddPage();
+        using (var gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(page))
+            gfx.DrawLine(PdfSharp.Drawing.XPens.Black, 50, 50, 300, 50);
+        using var stream = new MemoryStream();
+        document.Save(stream);
+        return Convert.ToBase64String(stream.ToArray());
+    }
+
+    [Fact]
+    public void A_PAdES_BES_signature_verifies_and_a_changed_byte_or_no_signature_does_not()
+    {
+        using var host = new HostProcess();
+        var cert = TestCerts.Import(host, "CN=Иван Петров, O=Tests");
+        var format = StringResources.GetString47();
+
+        var signed = host.Ok(StringResources.GetString115(),
+            new { thumbprint = cert.Thumbprint, data = MakePdf(), format }).GetProperty("signature").GetString()!;
+        var result = host.Ok(StringResources.GetString123(), new { signature = signed, format });
+        Assert.True(result.GetProperty("valid").GetBoolean(), result.ToString());
+        Assert.Contains("CN=Иван Петров", result.GetProperty("signerSubject").GetString());
+
+        var tampered = Convert.FromBase64String(signed);
+        tampered[7] ^= 0x01; // the header's version digit, inside the first signed range
+        result = host.Ok(StringResources.GetString123(), new { signature = Convert.ToBase64String(tampered), format });
+        Assert.False(result.GetProperty("valid").GetBoolean());
+
+        result = host.Ok(StringResources.GetString123(), new { signature = MakePdf(), format });
+        Assert.False(result.GetProperty("valid").GetBoolean());
+        Assert.Equal("Подписи не найдены", result.GetProperty("message").GetString());
+    }
+}

@@ -67,7 +67,7 @@ internal sealed class HostProcess : IDisposable
             return frame;
         });
         if (!read.Wait(TimeSpan.FromSeconds(120)))
-            throw new TimeoutException("No answer to " + action + "\n" + StdErr);
+            throw new TimeoutException("No answer\n" + StdErr);
         return JsonDocument.Parse(read.Result).RootElement.Clone();
     }
 

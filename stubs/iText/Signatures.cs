@@ -88,7 +88,7 @@ namespace iText.Signatures
 
         private readonly byte[] _src;
         private readonly Stream _out;
-        private string _fieldName = "Signature1";
+        private SignerProperties _properties = new();
 
         // The signature is always added as an incremental update (the append mode the caller asks for):
         // the original bytes stay as they are, earlier signatures and the stamp remain valid.
@@ -97,7 +97,7 @@ namespace iText.Signatures
             _src = reader.Bytes; _out = outputStream;
         }
 
-        public void SetSignerProperties(SignerProperties properties) => _fieldName = properties.FieldName;
+        public void SetSignerProperties(SignerProperties properties) => _properties = properties;
 
         public void SignDetached(BouncyCastleDigest digest, IExternalSignature signature, IX509Certificate[] chain,
             ICollection<object>? crlList, object? ocspClient, ITSAClient? tsaClient, int estimatedSize, CryptoStandard sigtype)
@@ -121,7 +121,7 @@ namespace iText.Signatures
             field.Elements["/Type"] = new Sharp.PdfName("/Annot");
             field.Elements["/Subtype"] = new Sharp.PdfName("/Widget");
             field.Elements["/FT"] = new Sharp.PdfName("/Sig");
-            field.Elements["/T"] = new Sharp.PdfString(_fieldName);
+            field.Elements["/T"] = new Sharp.PdfString(_properties.FieldName);
             field.Elements["/V"] = sigValue.Reference;
             field.Elements["/F"] = new Sharp.PdfInteger(132);
             field.Elements["/Rect"] = new Sharp.PdfArray(doc, new Sharp.PdfInteger(0), new Sharp.PdfInteger(0), new Sharp.PdfInteger(0), new Sharp.PdfInteger(0));

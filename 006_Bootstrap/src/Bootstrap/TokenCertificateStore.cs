@@ -254,8 +254,8 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
     /// </summary>
     public KeyMaterialHolder? OpenSigningKeyByThumbprint(string thumbprint, string pin)
     {
-        // Only "certificate not found" moves on to the next library. A wrong or empty PIN, a
-        // missing key or a library load failure propagates and ends the search. Null means no
+        // "Certificate not found" and a library that fails to load move on to the next library. A
+        // wrong or empty PIN or a missing key propagates and ends the search. Null means no
         // library had the certificate.
         foreach (string path in NativeLibraryManifest.GetInstance().GetLibraryPaths())
         {
@@ -264,6 +264,9 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
                 return OpenSigningKeyWithPin(path, thumbprint, pin);
             }
             catch (PrivateKeyNotFoundException)
+            {
+            }
+            catch (UnmanagedException)
             {
             }
         }

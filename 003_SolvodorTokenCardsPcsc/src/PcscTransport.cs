@@ -138,8 +138,9 @@ public sealed class PcscTransport : IApduTransport, IDisposable
     public void Disconnect()
     {
         // Errors from the native calls are swallowed so Disconnect can always run from Dispose;
-        // handles are zeroed so repeated calls are harmless.
-        if (_card != 0) { try { Api.Disconnect(_card, ResetCard); } catch { } _card = 0; }
+        // handles are zeroed so repeated calls are harmless. The card is left as it is, since other
+        // applications may share it.
+        if (_card != 0) { try { Api.Disconnect(_card, LeaveCard); } catch { } _card = 0; }
         if (_ctx != 0) { try { Api.ReleaseContext(_ctx); } catch { } _ctx = 0; }
         Atr = [];
     }
@@ -191,6 +192,25 @@ public sealed class PcscTransport : IApduTransport, IDisposable
         private static extern int UnixStatus(int card, byte[]? name, ref uint nameLen, ref uint state,
             ref uint protocol, byte[] atr, ref uint atrLen);
 
+        // pcsc-lite on Linux declares DWORD as unsigned long and the handles as long: 8 bytes on
+        // 64-bit Linux, where macOS keeps them at 32 bits.
+        [DllImport(Unix, EntryPoint = "SCardEstablishContext")]
+        private static extern int LinuxEstablishContext(nuint scope, nint r1, nint r2, out nint ctx);
+        [DllImport(Unix, EntryPoint = "SCardReleaseContext")]
+        private static extern int LinuxReleaseContext(nint ctx);
+        [DllImport(Unix, EntryPoint = "SCardListReaders")]
+        private static extern int LinuxListReaders(nint ctx, nint groups, byte[]? readers, ref nuint len);
+        [DllImport(Unix, EntryPoint = "SCardConnect", CharSet = CharSet.Ansi)]
+        private static extern int LinuxConnect(nint ctx, string reader, nuint share, nuint protocols, out nint card, out nuint active);
+        [DllImport(Unix, EntryPoint = "SCardDisconnect")]
+        private static extern int LinuxDisconnect(nint card, nuint disposition);
+        [DllImport(Unix, EntryPoint = "SCardTransmit")]
+        private static extern int LinuxTransmit(nint card, ref LinuxIoRequest send, byte[] tx, nuint txLen,
+            nint recvPci, byte[] rx, ref nuint rxLen);
+        [DllImport(Unix, EntryPoint = "SCardStatus", CharSet = CharSet.Ansi)]
+        private static extern int LinuxStatus(nint card, byte[]? name, ref nuint nameLen, ref nuint state,
+            ref nuint protocol, byte[] atr, ref nuint atrLen);
+
         [DllImport(Win, EntryPoint = "SCardEstablishContext")]
         private static extern int WinEstablishContext(uint scope, nint r1, nint r2, out nint ctx);
         [DllImport(Win, EntryPoint = "SCardReleaseContext")]
@@ -234,11 +254,13 @@ public sealed class PcscTransport : IApduTransport, IDisposable
         /// platforms.
         /// </summary>
         private static bool Windows => OperatingSystem.IsWindows();
+        private static bool Linux => OperatingSystem.IsLinux();
 
         internal static int EstablishContext(uint scope, nint r1, nint r2, out nint ctx)
         {
             if (Windows) return WinEstablishContext(scope, r1, r2, out ctx);
-            // The handle comes back as int and is widened into the shared nint field, so callers
+            if (Linux) return LinuxEstablishContext(scope, r1, r2, out ctx);
+            // On macOS the handle comes back as int and is widened into the shared nint field, so callers
             // keep one handle type on every platform.
             var rc = UnixEstablishContext(scope, r1, r2, out var c);
             ctx = c;
@@ -246,32 +268,57 @@ public sealed class PcscTransport : IApduTransport, IDisposable
         }
 
         internal static int ReleaseContext(nint ctx)
-            => Windows ? WinReleaseContext(ctx) : UnixReleaseContext((int)ctx);
+            => Windows ? WinReleaseContext(ctx) : Linux ? LinuxReleaseContext(ctx) : UnixReleaseContext((int)ctx);
 
         internal static int ListReaders(nint ctx, nint groups, byte[]? readers, ref uint len)
-            => Windows ? WinListReaders(ctx, groups, readers, ref len)
-                       : UnixListReaders((int)ctx, groups, readers, ref len);
+        {
+            if (Windows) return WinListReaders(ctx, groups, readers, ref len);
+            if (!Linux) return UnixListReaders((int)ctx, groups, readers, ref len);
+            nuint n = len;
+            var rc = LinuxListReaders(ctx, groups, readers, ref n);
+            len = (uint)n;
+            return rc;
+        }
 
         internal static int Connect(nint ctx, string reader, uint share, uint protocols, out nint card, out uint active)
         {
             if (Windows) return WinConnect(ctx, reader, share, protocols, out card, out active);
+            if (Linux)
+            {
+                var lrc = LinuxConnect(ctx, reader, share, protocols, out card, out var a);
+                active = (uint)a;
+                return lrc;
+            }
             var rc = UnixConnect((int)ctx, reader, share, protocols, out var c, out active);
             card = c;
             return rc;
         }
 
         internal static int Disconnect(nint card, uint disposition)
-            => Windows ? WinDisconnect(card, disposition) : UnixDisconnect((int)card, disposition);
+            => Windows ? WinDisconnect(card, disposition) : Linux ? LinuxDisconnect(card, disposition) : UnixDisconnect((int)card, disposition);
 
         internal static int Transmit(nint card, ref ScardIoRequest send, byte[] tx, uint txLen,
             nint recvPci, byte[] rx, ref uint rxLen)
-            => Windows ? WinTransmit(card, ref send, tx, txLen, recvPci, rx, ref rxLen)
-                       : UnixTransmit((int)card, ref send, tx, txLen, recvPci, rx, ref rxLen);
+        {
+            if (Windows) return WinTransmit(card, ref send, tx, txLen, recvPci, rx, ref rxLen);
+            if (!Linux) return UnixTransmit((int)card, ref send, tx, txLen, recvPci, rx, ref rxLen);
+            var pci = new LinuxIoRequest { Protocol = send.Protocol, PciLength = (nuint)Marshal.SizeOf<LinuxIoRequest>() };
+            nuint n = rxLen;
+            var rc = LinuxTransmit(card, ref pci, tx, txLen, recvPci, rx, ref n);
+            rxLen = (uint)n;
+            return rc;
+        }
 
         internal static int Status(nint card, byte[]? name, ref uint nameLen, ref uint state,
             ref uint protocol, byte[] atr, ref uint atrLen)
-            => Windows ? WinStatus(card, name, ref nameLen, ref state, ref protocol, atr, ref atrLen)
-                       : UnixStatus((int)card, name, ref nameLen, ref state, ref protocol, atr, ref atrLen);
+        {
+            if (Windows) return WinStatus(card, name, ref nameLen, ref state, ref protocol, atr, ref atrLen);
+            if (!Linux) return UnixStatus((int)card, name, ref nameLen, ref state, ref protocol, atr, ref atrLen);
+            nuint n = nameLen, s = state, p = protocol, a = atrLen;
+            var rc = LinuxStatus(card, name, ref n, ref s, ref p, atr, ref a);
+            (nameLen, state, protocol, atrLen) = ((uint)n, (uint)s, (uint)p, (uint)a);
+            return rc;
+        }
     }
 
     /// <summary>
@@ -281,5 +328,12 @@ public sealed class PcscTransport : IApduTransport, IDisposable
     {
         public uint Protocol;
         public uint PciLength;
+    }
+
+    /// <summary>SCARD_IO_REQUEST of pcsc-lite on Linux: both fields unsigned long.</summary>
+    private struct LinuxIoRequest
+    {
+        public nuint Protocol;
+        public nuint PciLength;
     }
 }

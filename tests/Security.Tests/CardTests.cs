@@ -3,9 +3,10 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using Common;
+using Solvodor.Token.Cards.Pcsc;
 
-// Card tests share one pcscd, and every host that lists certificates talks to its readers (and
-// resets the cards when it disconnects): no two tests run at once.
+// Card tests share one pcscd, and every host that lists certificates talks to its readers: no two
+// tests run at once.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Security.Tests;
@@ -136,5 +137,15 @@ public class CardTests(VirtualCards cards) : IClassFixture<VirtualCards>
         // A wrong PIN: the refusal comes before any login, so no try is spent.
         Assert.Contains("расшифрование им запрещено", host.Fail(StringResources.GetString121(),
             new { thumbprint = signOnly.Thumbprint, data = payload, pin = "0000", deviceId = VirtualCards.EPassReader }));
+    }
+
+    [Fact]
+    public void A_host_leaves_a_card_that_another_application_shares_as_it_was()
+    {
+        using var other = new PcscTransport();
+        Assert.True(other.Connect(VirtualCards.MTokenReader, out var error), error);
+        using (HostWithCards(out _)) { }
+        Assert.NotNull(other.Transmit([0x00, 0xA4, 0x00, 0x00, 0x02, 0x3F, 0x00], out error));
+        Assert.Equal("", error);
     }
 }

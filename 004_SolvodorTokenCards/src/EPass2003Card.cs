@@ -275,7 +275,8 @@ public sealed class EPass2003Card : ITokenCard
 
         bool extended = protectedApdu.Length > 255;
         int lcBytes = extended ? 3 : 1;
-        var apdu = new byte[4 + lcBytes + protectedApdu.Length + (le != null ? 1 : 0)];
+        // В расширенном формате Le — два байта, как и Lc.
+        var apdu = new byte[4 + lcBytes + protectedApdu.Length + (le != null ? (extended ? 2 : 1) : 0)];
         apdu[0] = (byte)(cla | 0x0C); apdu[1] = ins; apdu[2] = p1; apdu[3] = p2;
         if (extended)
         {
@@ -283,7 +284,7 @@ public sealed class EPass2003Card : ITokenCard
         }
         else apdu[4] = (byte)protectedApdu.Length;
         protectedApdu.CopyTo(apdu, 4 + lcBytes);
-        if (le != null) apdu[^1] = (byte)(le.Value & 0xFF);
+        if (le != null) { apdu[^1] = (byte)(le.Value & 0xFF); if (extended) apdu[^2] = (byte)((le.Value >> 8) & 0xFF); }
 
         var resp = Card.Transmit(apdu, out _);
         return resp == null ? (0x6F00, Array.Empty<byte>()) : Unwrap(resp);
@@ -402,8 +403,8 @@ public sealed class EPass2003Card : ITokenCard
         catch (Exception ex) { if (!quiet) Log?.Invoke("разбор сертификата: " + ex.Message); return null; }
     }
 
-    // Подпись ключом по номеру: идентификатор 2900 + 0x20 × номер.
-    public byte[]? Sign(byte[] hash, int keyRef = 0) => SignWithKeyFid(hash, 0x2900 + 0x20 * keyRef);
+    // Подпись ключом по номеру: идентификатор A020 + 0x20 × номер.
+    public byte[]? Sign(byte[] hash, int keyRef = 0) => SignWithKeyFid(hash, KeyIdFirst + ObjectStep * keyRef);
 
     /* Проба MSE SET: выбор ключа по двухбайтовому идентификатору (84 81 02),
      * код ответа показывает, есть ли такой ключ. */

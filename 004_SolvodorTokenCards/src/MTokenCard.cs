@@ -30,6 +30,7 @@ public sealed class MTokenCard
     const byte InsSignCmd = 0x89,
                PinBlockLen = 16,
                UserPinNumber = 2;         // номер PIN пользователя
+    const uint MechanismRawRsa = 3;       // SignCmd без набивки, как CKM_RSA_X_509 в PKCS#11
 
     /// <summary>Объектный ID приватного ключа на карте: kxc (обмен, расшифровка) = 0x4200+N, ksc
     /// (подпись) = 0x4500+N, где N — индекс контейнера.</summary>
@@ -115,7 +116,7 @@ public sealed class MTokenCard
 
         // Без набивки (NoPadding): карта выполняет чистый RSA-private над блоком,
         // дальше снимаем набивку сами (OAEP/PKCS#1 v1.5).
-        var response = SignRaw((ushort)keyId, mechanism: 0, cipher, out var error);
+        var response = SignRaw((ushort)keyId, MechanismRawRsa, cipher, out var error);
         if (response == null)
             throw new InvalidOperationException($"Токен не ответил на расшифрование: {error}");
         if (!IsOk(response))

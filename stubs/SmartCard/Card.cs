@@ -81,12 +81,13 @@ abstract class Card
 
     protected int TriesSw => _tries == 0 ? 0x6983 : 0x63C0 | _tries;
 
-    /// <summary>Command data and Le (absent or 00 → 256) of a short or extended APDU.</summary>
+    /// <summary>Command data and Le (absent or 00 → 256) of a short or extended APDU; Le of the wrong size throws.</summary>
     protected static (byte[] Data, int Le) Body(byte[] a)
     {
         if (a.Length <= 5) return ([], a.Length == 5 && a[4] != 0 ? a[4] : 256);
         var ext = a[4] == 0;
         int lc = ext ? a[5] << 8 | a[6] : a[4], at = ext ? 7 : 5;
+        if (a.Length - at - lc is var rest && rest != 0 && rest != (ext ? 2 : 1)) throw new InvalidDataException("wrong length");
         return (a[at..(at + lc)], a.Length > at + lc && !ext && a[^1] != 0 ? a[^1] : 256);
     }
 

@@ -8,7 +8,7 @@ namespace Stubs.SmartCard;
 
 /// <summary>
 /// /3F00/2000/mscp with cmapfile (one 86-byte container record) and kxc00 (its certificate; key
-/// 0x4200); READ FILE (80 44), GET CHALLENGE, VERIFY of PIN 2 by a 3DES proof, SignCmd (80 89).
+/// 0x4200); READ FILE (80 44), GET CHALLENGE, VERIFY of PIN 2 by a 3DES proof, SignCmd (80 89, mechanism 0 PKCS#1 or 3 raw).
 /// </summary>
 sealed class MToken : Card
 {
@@ -71,7 +71,9 @@ sealed class MToken : Card
             case 0x89:          // SignCmd: key id(2) mechanism(4) block; answer: 4-byte header, result
                 if (!Verified) return Sw(0x6982);
                 if ((data[0] << 8 | data[1]) != 0x4200) return Sw(0x6A88);
-                var r = _key.Private(data[6..]);
+                // Mechanism 0 gives a DigestInfo PKCS#1 type-1 padding first; 3 is raw RSA over a whole block.
+                var whole = data.Length - 6 == _key.Rsa.KeySize / 8;
+                var r = (BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(2)), whole) is (0, false) or (3, true) ? _key.Private(data[6..]) : null;
                 return r is null ? Sw(0x6700) : Sw(0x9000, [0x00, 0x00, (byte)(r.Length >> 8), (byte)r.Length, .. r]);
             default:
                 return Sw(0x6D00);

@@ -99,7 +99,11 @@ public sealed class CertificateService
                 using var store = new X509Store(name, location, OpenFlags.OpenExistingOnly);
                 // The false argument returns certificates whether or not their chain is valid, so
                 // expired or untrusted certificates can be found.
-                var found = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false);
+                var all = store.Certificates;
+                var found = all.Find(X509FindType.FindByThumbprint, thumbprint, false);
+                // Find returns copies: the store's certificates and any further matches are
+                // disposed here.
+                foreach (var cert in all.Concat(found.Skip(1))) cert.Dispose();
                 if (found.Count > 0)
                 {
                     // Only the first match is returned. The caller owns the returned certificate,

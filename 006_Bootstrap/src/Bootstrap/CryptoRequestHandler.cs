@@ -160,10 +160,18 @@ public sealed class CryptoRequestHandler
             byThumbprint[cert.Thumbprint] = cert;
 
         var seenThumbprints = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        // Each source fails on its own, so a token library error doesn't hide the cards.
         try
         {
             foreach (var cert in _tokens.ListAllCertificates())
                 AddUnique(cert);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogDebug(ex, StringResources.GetString41());
+        }
+        try
+        {
             foreach (var cert in _cardCerts.ListCertificates())
                 AddUnique(cert);
         }

@@ -40,7 +40,7 @@ public static class SigningKeyProvider
         try
         {
             X509Certificate2 cert = Certificates.FindCertificate(thumbprint);
-            (AsymmetricAlgorithm key, bool isHardware) = HardwareKeyProvider.GetPrivateKey(cert, pin);
+            (AsymmetricAlgorithm key, bool isHardware) = HardwareKeyProvider.GetPrivateKey(cert, effectivePin);
             return new KeyMaterialHolder(cert, key, isHardware, new IDisposable[] { key });
         }
         catch (CryptographicException)

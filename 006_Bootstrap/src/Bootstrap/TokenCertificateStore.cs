@@ -389,8 +389,12 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
                         throw new InvalidOperationException(StringResources.GetString104());
                     }
 
-                    IObjectHandle keyHandle = FindPrivateKey(session, keyId)
-                        ?? throw new InvalidOperationException(StringResources.GetString105());
+                    IObjectHandle? keyHandle = FindPrivateKey(session, keyId);
+                    if (keyHandle == null)
+                    {
+                        signingCert.Dispose();
+                        throw new InvalidOperationException(StringResources.GetString105());
+                    }
 
                     int keySize;
                     using (RSA? publicKey = signingCert.GetRSAPublicKey())
@@ -424,7 +428,7 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
 
     /// <summary>
     /// Logs in to the token in the given slot and signs the digest with the
-    /// token's first private key (CKM_SHA256_RSA_PKCS).
+    /// private key of the certificate with the given thumbprint (CKM_SHA256_RSA_PKCS).
     /// </summary>
     /// <param name="providerPath">Path to the PKCS#11 driver DLL.</param>
     /// <param name="slotId">PKCS#11 slot ID to use.</param>
@@ -445,20 +449,33 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
         session.Login(CKU.CKU_USER, pin);
         try
         {
-            List<IObjectAttribute> keyAttrs =
+            List<IObjectAttribute> certAttrs =
             [
-                session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_PRIVATE_KEY),
+                session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE),
+                session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509),
             ];
-            List<IObjectHandle> keys = session.FindAllObjects(keyAttrs);
-            // The search matches any private key class. When the token holds several, the first
-            // one found signs.
-            if (keys.Count == 0)
-                throw new InvalidOperationException(StringResources.GetString107());
+            // The key is the one whose CKA_ID is the certificate's, as in OpenSigningKeyWithPin.
+            byte[]? keyId = null;
+            foreach (IObjectHandle h in session.FindAllObjects(certAttrs))
+            {
+                List<IObjectAttribute> attrs = session.GetAttributeValue(h, [CKA.CKA_VALUE, CKA.CKA_ID]);
+                byte[]? der = attrs[0].GetValueAsByteArray();
+                if (der == null || der.Length == 0)
+                    continue;
+                using X509Certificate2 cert = X509CertificateLoader.LoadCertificate(der);
+                if (string.Equals(cert.Thumbprint, thumbprint, StringComparison.OrdinalIgnoreCase))
+                {
+                    keyId = attrs[1].GetValueAsByteArray();
+                    break;
+                }
+            }
+            IObjectHandle key = FindPrivateKey(session, keyId)
+                ?? throw new InvalidOperationException(StringResources.GetString107());
 
             using IMechanism mech = session.Factories.MechanismFactory.Create(CKM.CKM_SHA256_RSA_PKCS);
             // CKM_SHA256_RSA_PKCS hashes its input with SHA-256 on the token before PKCS#1 v1.5
             // padding. The bytes passed in are therefore hashed by the token.
-            return session.Sign(mech, keys.First(), digest);
+            return session.Sign(mech, key, digest);
         }
         finally
         {

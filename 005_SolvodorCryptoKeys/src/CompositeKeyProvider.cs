@@ -40,7 +40,7 @@ public sealed class CompositeKeyProvider : ISigningKeyProvider
                     }
                 }
             }
-            catch
+            catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested)
             {
                 // один недоступный провайдер не мешает остальным
             }
@@ -66,7 +66,7 @@ public sealed class CompositeKeyProvider : ISigningKeyProvider
             {
                 // ключа нет в этом провайдере — идём к следующему
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested)
             {
                 // провайдер нашёл ключ, но не смог его открыть
                 // (не задан PIN токена, плохой пароль, PKCS#11-ошибка и т.п.) —
@@ -97,11 +97,11 @@ public sealed class CompositeKeyProvider : ISigningKeyProvider
             }
             catch (KeyNotDeletableException)
             {
-                // Any other exception is ignored, so a real failure to delete is indistinguishable
-                // from the key being absent.
+                // Any other exception except KeyNotInProviderException propagates as well, so a real
+                // failure to delete is not mistaken for the key being absent.
                 throw; // нельзя удалить здесь — пробрасываем сразу
             }
-            catch
+            catch (KeyNotInProviderException)
             {
                 // ключа в этом провайдере нет — пробуем следующий
             }

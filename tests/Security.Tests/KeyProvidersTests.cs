@@ -39,5 +39,15 @@ public class KeyProvidersTests
         Assert.Equal("Ключ не найден: AB", e.Message);
         e = await Assert.ThrowsAsync<InvalidOperationException>(() => composite.OpenAsync(ecInfo.Thumbprint));
         Assert.Equal("У сертификата нет RSA-ключа", e.Message);
+
+        await Assert.ThrowsAsync<IOException>(
+            () => new CompositeKeyProvider([first, new FailingDelete()]).DeleteAsync(info.Thumbprint));
+    }
+
+    sealed class FailingDelete : ISigningKeyProvider
+    {
+        public Task<IReadOnlyList<SigningCertificateInfo>> ListAsync(CancellationToken ct = default) => throw new NotImplementedException();
+        public Task<SigningKeyHandle> OpenAsync(string thumbprint, CancellationToken ct = default) => throw new NotImplementedException();
+        public Task DeleteAsync(string thumbprint, CancellationToken ct = default) => Task.FromException(new IOException("disk"));
     }
 }

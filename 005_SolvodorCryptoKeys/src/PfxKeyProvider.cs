@@ -22,8 +22,8 @@ public sealed class PfxKeyProvider : ISigningKeyProvider, IKeyImport
         // it. A wrong password makes the loader throw, and nothing is stored.
         var cert = X509CertificateLoader.LoadPkcs12(
             pfx, password, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.EphemeralKeySet);
-        // The replaced certificate, if any, is not disposed here.
-        _certs[cert.Thumbprint] = cert;
+        // The replaced certificate, if any, is disposed here.
+        _certs.AddOrUpdate(cert.Thumbprint, cert, (_, old) => { old.Dispose(); return cert; });
 
         return ToInfo(cert);
     }

@@ -42,8 +42,8 @@ public sealed record SigningCertificateInfo
 public sealed class SigningKeyHandle : IDisposable
 {
     /// <summary>
-    /// Ownership of both objects passes to the handle. Dispose releases only the private key, not
-    /// the certificate.
+    /// Ownership of both objects passes to the handle. Dispose releases the private key and the
+    /// certificate.
     /// </summary>
     public SigningKeyHandle(X509Certificate2 certificate, RSA privateKey)
     {
@@ -58,5 +58,9 @@ public sealed class SigningKeyHandle : IDisposable
     public RSA PrivateKey { get; }
 
     /// <inheritdoc />
-    public void Dispose() => PrivateKey.Dispose();
+    public void Dispose()
+    {
+        PrivateKey.Dispose();
+        Certificate.Dispose();
+    }
 }

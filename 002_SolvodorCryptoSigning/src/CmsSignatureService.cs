@@ -41,7 +41,8 @@ public sealed class CmsSignatureService
                 : new SignedCms();
 
             cms.Decode(signature);
-            cms.CheckSignature(verifySignatureOnly: true);
+            // Проверяется и подпись, и цепочка сертификата подписанта до доверенного корня
+            cms.CheckSignature(verifySignatureOnly: false);
 
             var signer = cms.SignerInfos.Cast<SignerInfo>().FirstOrDefault();
             Pkcs9SigningTime? signingTime = null;

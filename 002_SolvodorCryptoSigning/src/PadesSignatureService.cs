@@ -85,6 +85,11 @@ public sealed class PadesSignatureService
             var pkcs7 = sigUtil.ReadSignatureData(lastName);
 
             var valid = pkcs7.VerifySignatureIntegrityAndAuthenticity();
+            // Как и для CMS/XAdES, сертификат подписанта должен строиться в цепочку до доверенного корня
+            using var chain = new X509Chain();
+            foreach (var c in pkcs7.GetCertificates())
+                chain.ChainPolicy.ExtraStore.Add(X509CertificateLoader.LoadCertificate(c.GetEncoded()));
+            valid = valid && chain.Build(X509CertificateLoader.LoadCertificate(pkcs7.GetSigningCertificate()!.GetEncoded()));
 
             // Декодируем CMS/PKCS#7 из содержимого поля /Contents — метка времени лежит
             // в unsignedAttrs каждого SignerInfo блока подписи (согласно ETSI EN 319 142-1).

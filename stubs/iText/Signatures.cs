@@ -22,7 +22,7 @@ using Sharp = PdfSharp.Pdf;
 
 namespace iText.Commons.Bouncycastle.Cert
 {
-    public interface IX509Certificate { X509Name GetSubjectDN(); }
+    public interface IX509Certificate { X509Name GetSubjectDN(); byte[] GetEncoded(); }
 }
 
 namespace iText.Bouncycastle.X509
@@ -31,6 +31,7 @@ namespace iText.Bouncycastle.X509
     {
         internal BcCert Certificate => certificate;
         public X509Name GetSubjectDN() => certificate.SubjectDN;
+        public byte[] GetEncoded() => certificate.GetEncoded();
     }
 }
 
@@ -279,6 +280,7 @@ namespace iText.Signatures
     {
         private readonly SignerInformation _signer;
         private readonly BcCert? _cert;
+        private readonly BcCert[] _certs;
 
         internal PdfPKCS7(byte[] contents, byte[] signedBytes)
         {
@@ -286,6 +288,7 @@ namespace iText.Signatures
             var cms = new CmsSignedData(new CmsProcessableByteArray(signedBytes), info);
             _signer = cms.GetSignerInfos().GetSigners().First();
             _cert = cms.GetCertificates().EnumerateMatches(_signer.SignerID).FirstOrDefault();
+            _certs = cms.GetCertificates().EnumerateMatches(null).ToArray();
         }
 
         /// <summary>Digest of the byte ranges against the signed attributes, and the signature against the certificate's key.</summary>
@@ -296,6 +299,9 @@ namespace iText.Signatures
         }
 
         public IX509Certificate? GetSigningCertificate() => _cert is null ? null : new X509CertificateBC(_cert);
+
+        /// <summary>All certificates the CMS carries.</summary>
+        public IX509Certificate[] GetCertificates() => [.. _certs.Select(c => new X509CertificateBC(c))];
 
         public DateTime GetSignDate()
             => _signer.SignedAttributes?[CmsAttributes.SigningTime] is { } a ? Time.GetInstance(a.AttrValues[0]).ToDateTime() : DateTime.MinValue;

@@ -108,6 +108,8 @@ public class CardTests(VirtualCards cards) : IClassFixture<VirtualCards>
         Assert.True(publicKey.VerifyData("card data"u8, Convert.FromBase64String(raw.GetProperty("signatureBase64").GetString()!),
             HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
 
+        // Verification also builds the signer's chain: the host's user trusts the card certificate as a root.
+        TestCerts.TrustAsRoot(host, cert);
         var format = StringResources.GetString128();
         var signature = host.Ok(StringResources.GetString115(),
             new { thumbprint = cert.Thumbprint, data = Data, format, pin, deviceId = reader }).GetProperty("signature").GetString();

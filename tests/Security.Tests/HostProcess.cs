@@ -124,8 +124,8 @@ internal static class TestCerts
         Convert.ToBase64String(cert.Export(X509ContentType.Pfx, Password));
 
     /// <summary>
-    /// Trusts the certificate as a root of the host's user (CurrentUser/Root, beside My): XML
-    /// verification also checks the signer's chain. A running host reads the roots once.
+    /// Trusts the certificate as a root of the host's user (CurrentUser/Root, beside My): CMS, XML
+    /// and PDF verification also check the signer's chain. A running host reads the roots once.
     /// </summary>
     public static void TrustAsRoot(HostProcess host, X509Certificate2 cert)
     {

@@ -21,7 +21,13 @@ public class PadesTests
     {
         using var host = new HostProcess();
         var cert = TestCerts.Import(host, "CN=Иван Петров, O=Tests");
+        TestCerts.TrustAsRoot(host, cert);
         var format = StringResources.GetString47();
+        // The signer's chain is built too: an untrusted self-signed signer is invalid.
+        var untrusted = TestCerts.Import(host, "CN=Untrusted, O=Tests");
+        var other = host.Ok(StringResources.GetString115(),
+            new { thumbprint = untrusted.Thumbprint, data = MakePdf(), format }).GetProperty("signature").GetString()!;
+        Assert.False(host.Ok(StringResources.GetString123(), new { signature = other, format }).GetProperty("valid").GetBoolean());
 
         var signed = host.Ok(StringResources.GetString115(),
             new { thumbprint = cert.Thumbprint, data = MakePdf(), format }).GetProperty("signature").GetString()!;

@@ -96,7 +96,7 @@ public class Pkcs11TokenTests(SoftHsmToken token) : IClassFixture<SoftHsmToken>
         Assert.True(publicKey.VerifyData("token data"u8, Convert.FromBase64String(raw.GetProperty("signatureBase64").GetString()!),
             HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
 
-        // XML verification also builds the signer's chain: the host's user trusts the certificate as a root.
+        // Verification also builds the signer's chain: the host's user trusts the certificate as a root.
         TestCerts.TrustAsRoot(host, token.Cert);
         foreach (var format in new[] { cades, StringResources.GetString46() })
         {

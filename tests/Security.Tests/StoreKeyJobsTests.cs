@@ -108,6 +108,10 @@ public class StoreKeyJobsTests
     {
         using var host = new HostProcess();
         var cert = TestCerts.Import(host);
+        // CMS verification also builds the signer's chain: an untrusted self-signed signer is invalid.
+        TestCerts.TrustAsRoot(host, cert);
+        var untrusted = TestCerts.Import(host, "CN=Untrusted, O=Tests");
+        AssertInvalid(Verify(host, Sign(host, untrusted.Thumbprint, Text, StringResources.GetString128()), StringResources.GetString128()));
         // The default branch (PKCS7) and both CAdES-BES names.
         foreach (var format in new[] { StringResources.GetString137(), StringResources.GetString128(), StringResources.GetString129() })
         {
@@ -200,6 +204,7 @@ public class StoreKeyJobsTests
     {
         using var host = new HostProcess();
         var cert = TestCerts.Import(host);
+        TestCerts.TrustAsRoot(host, cert);
         Assert.True(host.Ok(StringResources.GetString125(), new { thumbprint = cert.Thumbprint, pin = "1234" }).GetProperty("success").GetBoolean());
 
         AssertValid(Verify(host, Sign(host, cert.Thumbprint, Text, StringResources.GetString128()), StringResources.GetString128()), cert);

@@ -6,6 +6,7 @@ using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509.Store;
 
@@ -49,16 +50,16 @@ internal static class TimestampHelper
                ?? throw new InvalidOperationException("TSP-сервер не вернул TimeStampToken");
     }
 
-    // TimeStampToken из отдельного закодированного RFC 3161 токена.
-    public static TspInfo? ExtractFromTokenBytes(byte[] tokenBytes)
+    // TimeStampToken из отдельного закодированного RFC 3161 токена над stampedData.
+    public static TspInfo? ExtractFromTokenBytes(byte[] tokenBytes, byte[] stampedData)
     {
-        // Any parse failure yields null instead of an exception, so callers treat malformed tokens
-        // as having no timestamp.
+        // Any parse failure, or an imprint that is not of stampedData, yields null instead of an
+        // exception, so callers treat malformed or foreign tokens as having no timestamp.
         try
         {
             var asn = Asn1Object.FromByteArray(tokenBytes);
             var ci = ContentInfo.GetInstance(asn); // tokenBytes — ContentInfo
-            return BuildInfo(new TimeStampToken(ci));
+            return BuildInfo(new TimeStampToken(ci), stampedData);
         }
         catch { return null; }
     }
@@ -70,18 +71,22 @@ internal static class TimestampHelper
         try
         {
             // Only the first value of the timestamp attribute is read; any further values are
-            // ignored.
+            // ignored. The token must be over this signer's signature value.
             var attr = si.UnsignedAttributes?[new DerObjectIdentifier(TsTokenOid)];
             if (attr is null) return null;
             var ci = ContentInfo.GetInstance(attr.AttrValues[0].ToAsn1Object());
-            return BuildInfo(new TimeStampToken(ci));
+            return BuildInfo(new TimeStampToken(ci), si.GetSignature());
         }
         catch { return null; }
     }
 
-    private static TspInfo BuildInfo(TimeStampToken ts)
+    private static TspInfo? BuildInfo(TimeStampToken ts, byte[] stampedData)
     {
         var info = ts.TimeStampInfo;
+        // Токен другой подписи (отпечаток не от stampedData) меткой этой подписи не считается
+        if (!Org.BouncyCastle.Utilities.Arrays.AreEqual(info.GetMessageImprintDigest(),
+                DigestUtilities.CalculateDigest(info.MessageImprintAlgOid, stampedData)))
+            return null;
         string? issuer = null;
         // Issuer stays null when the signer ID cannot be read as a store selector; the rest of the
         // info is still returned.

@@ -159,12 +159,9 @@ public sealed class XadesSignatureService
             .OfType<XmlElement>().FirstOrDefault();
         if (sigValueElem is null) return signedBytes;
 
-        byte[] sigValueBytes = Convert.FromBase64String(
-            sigValueElem.InnerText.Trim()
-                .Replace("\r","").Replace("\n","").Replace(" ",""));
-
+        // SignatureTimeStamp покрывает канонизированный элемент ds:SignatureValue (XAdES)
         byte[] tspResp = await TimestampHelper.RequestAsync(
-            tspUrl, SHA256.HashData(sigValueBytes), ct);
+            tspUrl, SHA256.HashData(CanonicalSignatureValue(sigValueElem)), ct);
 
         XmlNamespaceManager ns = new(doc.NameTable);
         ns.AddNamespace("xades", XadesNs);
@@ -184,6 +181,17 @@ public sealed class XadesSignatureService
             Convert.ToBase64String(tspResp);
 
         return SerializeDoc(doc);
+    }
+
+    // ds:SignatureValue в C14N 1.0 без комментариев — канонизация SignatureTimeStamp по умолчанию
+    // (элемент ds:CanonicalizationMethod в нём не пишется).
+    private static byte[] CanonicalSignatureValue(XmlElement sigValueElem)
+    {
+        XmlDsigC14NTransform c14n = new();
+        c14n.LoadInput(sigValueElem.SelectNodes("descendant-or-self::node()|descendant-or-self::*/@*")!);
+        using MemoryStream ms = new();
+        ((Stream)c14n.GetOutput(typeof(Stream))).CopyTo(ms);
+        return ms.ToArray();
     }
 
     private static XmlElement AppendXades(XmlDocument doc, XmlElement parent, string name)
@@ -323,7 +331,10 @@ public sealed class XadesSignatureService
             if (tsElem is null) return null;
             byte[] tspResp = Convert.FromBase64String(
                 tsElem.InnerText.Trim().Replace("\r", "").Replace("\n", "").Replace(" ", ""));
-            return TimestampHelper.ExtractFromTokenBytes(tspResp);
+            // Метка засчитывается, только если её отпечаток — от SignatureValue этой подписи
+            XmlElement sigValueElem = doc.GetElementsByTagName("SignatureValue", XmlDsNs)
+                .OfType<XmlElement>().First();
+            return TimestampHelper.ExtractFromTokenBytes(tspResp, CanonicalSignatureValue(sigValueElem));
         }
         catch { return null; }
     }

@@ -1,6 +1,10 @@
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Common;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Tsp;
 using Stubs.TimeStamp;
 
 namespace Security.Tests;
@@ -23,8 +27,9 @@ public class TimestampTests
                      (StringResources.GetString52(), PadesTests.MakePdf()),
                  })
         {
-            var signature = host.Ok(StringResources.GetString115(),
-                new { thumbprint = cert.Thumbprint, data, format, tspUrl = tsa.Url }).GetProperty("signature").GetString();
+            string Sign() => host.Ok(StringResources.GetString115(),
+                new { thumbprint = cert.Thumbprint, data, format, tspUrl = tsa.Url }).GetProperty("signature").GetString()!;
+            var signature = Sign();
             var result = host.Ok(StringResources.GetString123(), new { signature, format });
             Assert.True(result.GetProperty("valid").GetBoolean(), format + ": " + result);
             Assert.True(result.GetProperty("hasTimestamp").GetBoolean(), format);
@@ -32,7 +37,34 @@ public class TimestampTests
             Assert.False(string.IsNullOrEmpty(result.GetProperty("tspSerial").GetString()));
             Assert.Contains("Test Time-Stamp Authority", result.GetProperty("tspIssuer").GetString());
             Assert.Equal(TimeStampServer.PolicyOid, result.GetProperty("tspPolicyOid").GetString());
+            if (format == StringResources.GetString52()) continue;
+
+            // A token taken from another signature of the same data is no time stamp of this one.
+            var (first, second) = (Convert.FromBase64String(signature), Convert.FromBase64String(Sign()));
+            var xades = format == StringResources.GetString50();
+            var swapped = xades ? Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(first).Replace(XadesToken(first), XadesToken(second)))
+                : CmsWithTokenOf(first, second);
+            result = host.Ok(StringResources.GetString123(), new { signature = Convert.ToBase64String(swapped), format });
+            Assert.True(result.GetProperty("valid").GetBoolean(), format + ": " + result);
+            Assert.False(result.GetProperty("hasTimestamp").GetBoolean(), format);
+            if (!xades) continue;
+
+            // XAdES time-stamps the canonical ds:SignatureValue element.
+            var value = Regex.Match(Encoding.UTF8.GetString(first), "<SignatureValue>([^<]+)<").Groups[1].Value;
+            var token = new TimeStampToken(new CmsSignedData(Convert.FromBase64String(XadesToken(first))));
+            Assert.Equal(SHA256.HashData(Encoding.UTF8.GetBytes($"<SignatureValue xmlns=\"http://www.w3.org/2000/09/xmldsig#\">{value}</SignatureValue>")),
+                token.TimeStampInfo.GetMessageImprintDigest());
         }
+    }
+
+    private static string XadesToken(byte[] xml) => Regex.Match(Encoding.UTF8.GetString(xml), "EncapsulatedTimeStamp>([^<]+)<").Groups[1].Value;
+
+    private static byte[] CmsWithTokenOf(byte[] cms, byte[] other)
+    {
+        var (data, from) = (new CmsSignedData(cms), new CmsSignedData(other));
+        var signer = SignerInformation.ReplaceUnsignedAttributes(data.GetSignerInfos().GetSigners().First(),
+            from.GetSignerInfos().GetSigners().First().UnsignedAttributes);
+        return CmsSignedData.ReplaceSigners(data, new SignerInformationStore(signer)).GetEncoded();
     }
 
     [Fact]

@@ -164,8 +164,8 @@ public sealed class CmsSignatureService
         var sigCertV2 = Der(0x30, essCertList);                    // SEQ (SigningCertificateV2)
 
         // OID id-aa-signing-certificate-v2: 1.2.840.113549.1.9.16.2.47
-        // Атрибут: SEQ { OID, SET { SigningCertificateV2 } }
-        return new AsnEncodedData(SigCertV2Oid, Der(0x31, sigCertV2));
+        // Атрибут: SEQ { OID, SET { SigningCertificateV2 } } — SET добавляет SignedCms, здесь только значение
+        return new AsnEncodedData(SigCertV2Oid, sigCertV2);
     }
 
     private static byte[] Der(byte tag, byte[] content)

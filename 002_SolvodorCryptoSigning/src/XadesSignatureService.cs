@@ -271,7 +271,7 @@ public sealed class XadesSignatureService
         XmlElement issuerName   = doc.CreateElement("ds",    "X509IssuerName",   XmlDsNs);
         issuerName.InnerText    = cert.Issuer;
         XmlElement serialNum    = doc.CreateElement("ds",    "X509SerialNumber", XmlDsNs);
-        serialNum.InnerText     = cert.SerialNumber;
+        serialNum.InnerText     = new BigInteger(cert.SerialNumber, 16).ToString(); // десятичное целое (XML DSig)
         issuerSerial.AppendChild(issuerName);
         issuerSerial.AppendChild(serialNum);
 

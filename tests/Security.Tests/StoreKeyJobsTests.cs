@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Numerics;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -117,6 +118,8 @@ public class StoreKeyJobsTests
         {
             var attached = Sign(host, cert.Thumbprint, Text, format);
             AssertValid(Verify(host, attached, format), cert);
+            if (format != StringResources.GetString137())
+                Assert.Equal(SHA256.HashData(cert.RawData), SigningCertificateV2Hash(attached));
             attached[^1] ^= 1;
             AssertInvalid(Verify(host, attached, format));
 
@@ -125,6 +128,16 @@ public class StoreKeyJobsTests
             AssertInvalid(Verify(host, detached, format, Encoding.UTF8.GetBytes("other data")));
         }
         Assert.Equal(StringResources.GetString42(), host.Fail(StringResources.GetString115()));
+    }
+
+    /// <summary>The certificate hash of the CAdES signing-certificate-v2 attribute (RFC 5035).</summary>
+    private static byte[] SigningCertificateV2Hash(byte[] cms)
+    {
+        var signed = new System.Security.Cryptography.Pkcs.SignedCms();
+        signed.Decode(cms);
+        var attribute = signed.SignerInfos[0].SignedAttributes.Cast<System.Security.Cryptography.CryptographicAttributeObject>()
+            .Single(a => a.Oid.Value == Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.IdAASigningCertificateV2.Id);
+        return Org.BouncyCastle.Asn1.Ess.SigningCertificateV2.GetInstance(attribute.Values[0].RawData).GetCerts()[0].GetCertHash();
     }
 
     [Fact]
@@ -148,6 +161,9 @@ public class StoreKeyJobsTests
             var enveloped = Sign(host, cert.Thumbprint, Xml, format);
             var xades = Encoding.UTF8.GetString(enveloped).Contains("SignedProperties");
             kinds.Add(xades);
+            if (xades) // XAdES IssuerSerial: the serial number as a decimal integer
+                Assert.Contains($">{new BigInteger(cert.SerialNumberBytes.Span, isUnsigned: true, isBigEndian: true)}</ds:X509SerialNumber>",
+                    Encoding.UTF8.GetString(enveloped));
             AssertValid(Verify(host, enveloped, format), cert, withTime: xades);
             AssertInvalid(Verify(host, Altered(enveloped, "<v>1</v>", "<v>2</v>"), format));
 

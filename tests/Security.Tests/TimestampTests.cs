@@ -27,9 +27,9 @@ public class TimestampTests
                      (StringResources.GetString52(), PadesTests.MakePdf()),
                  })
         {
-            string Sign() => host.Ok(StringResources.GetString115(),
+            string Sign(string data) => host.Ok(StringResources.GetString115(),
                 new { thumbprint = cert.Thumbprint, data, format, tspUrl = tsa.Url }).GetProperty("signature").GetString()!;
-            var signature = Sign();
+            var signature = Sign(data);
             var result = host.Ok(StringResources.GetString123(), new { signature, format });
             Assert.True(result.GetProperty("valid").GetBoolean(), format + ": " + result);
             Assert.True(result.GetProperty("hasTimestamp").GetBoolean(), format);
@@ -39,8 +39,8 @@ public class TimestampTests
             Assert.Equal(TimeStampServer.PolicyOid, result.GetProperty("tspPolicyOid").GetString());
             if (format == StringResources.GetString52()) continue;
 
-            // A token taken from another signature of the same data is no time stamp of this one.
-            var (first, second) = (Convert.FromBase64String(signature), Convert.FromBase64String(Sign()));
+            // A token taken from another signature is no time stamp of this one.
+            var (first, second) = (Convert.FromBase64String(signature), Convert.FromBase64String(Sign(Convert.ToBase64String("<other/>"u8.ToArray()))));
             var xades = format == StringResources.GetString50();
             var swapped = xades ? Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(first).Replace(XadesToken(first), XadesToken(second)))
                 : CmsWithTokenOf(first, second);

@@ -170,7 +170,8 @@ internal sealed class ExternalSignature(AsymmetricAlgorithm key) : iText.Signatu
     public byte[] Sign(byte[] message) => key switch
     {
         RSA rsa => rsa.SignData(message, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1),
-        ECDsa ecdsa => ecdsa.SignData(message, HashAlgorithmName.SHA256),
+        // CMS ждёт подпись ECDSA в DER (SEQUENCE { r, s }), а не r||s
+        ECDsa ecdsa => ecdsa.SignData(message, HashAlgorithmName.SHA256, DSASignatureFormat.Rfc3279DerSequence),
         _ => throw new CryptographicException("Неподдерживаемый алгоритм ключа"),
     };
 }

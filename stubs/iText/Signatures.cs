@@ -202,13 +202,9 @@ namespace iText.Signatures
                 new CmsAttr(CmsAttributes.ContentType, new DerSet(CmsObjectIdentifiers.Data)),
                 new CmsAttr(CmsAttributes.SigningTime, new DerSet(new Time(DateTime.UtcNow))),
                 new CmsAttr(CmsAttributes.MessageDigest, new DerSet(new DerOctetString(digest.Digest(signature.GetDigestAlgorithmName(), data)))));
+            // Taken as iText takes it: an ECDSA value comes DER-encoded (SEQUENCE { r, s }), as CMS wants.
             var value = signature.Sign(signed.GetEncoded(Asn1Encodable.Der));
             bool ec = signature.GetSignatureAlgorithmName().Contains("ECDSA", StringComparison.OrdinalIgnoreCase);
-            if (ec)   // .NET gives r||s; CMS wants SEQUENCE { r, s }
-            {
-                int h = value.Length / 2;
-                value = new DerSequence(new DerInteger(new BigInteger(1, value, 0, h)), new DerInteger(new BigInteger(1, value, h, h))).GetEncoded();
-            }
             Asn1Set? unsigned = null;
             if (tsa is not null)
             {

@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Common;
 
 namespace Security.Tests;
@@ -23,6 +25,16 @@ public class PadesTests
         var cert = TestCerts.Import(host, "CN=Иван Петров, O=Tests");
         TestCerts.TrustAsRoot(host, cert);
         var format = StringResources.GetString47();
+        // An EC key signs too: CMS takes its ECDSA value DER-encoded.
+        using var ecKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+        using var ec = new CertificateRequest("CN=EC Signer, O=Tests", ecKey, HashAlgorithmName.SHA256)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+        host.Ok(StringResources.GetString122(), new { pfx = TestCerts.PfxBase64(ec), password = TestCerts.Password });
+        TestCerts.TrustAsRoot(host, ec);
+        var ecSigned = host.Ok(StringResources.GetString115(),
+            new { thumbprint = ec.Thumbprint, data = MakePdf(), format }).GetProperty("signature").GetString()!;
+        var ecResult = host.Ok(StringResources.GetString123(), new { signature = ecSigned, format });
+        Assert.True(ecResult.GetProperty("valid").GetBoolean(), ecResult.ToString());
         // The signer's chain is built too: an untrusted self-signed signer is invalid.
         var untrusted = TestCerts.Import(host, "CN=Untrusted, O=Tests");
         var other = host.Ok(StringResources.GetString115(),

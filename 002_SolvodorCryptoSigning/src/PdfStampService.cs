@@ -29,6 +29,7 @@ internal static class PdfStampService
     /// <summary>
     /// Рисует штамп подписи на первую страницу документа.
     /// Вызывается ДО подписи — штамп попадает под CMS-хэш.
+    /// Дописывается добавочным обновлением (append mode), так что прежние подписи документа остаются действительными.
     /// </summary>
     public static byte[] AddStamp(byte[] pdfData, X509Certificate2 cert, DateTime signingTime, bool isTsp)
     {
@@ -36,7 +37,7 @@ internal static class PdfStampService
         using (var reader = new iText.Kernel.Pdf.PdfReader(new MemoryStream(pdfData)))
         using (var writer = new iText.Kernel.Pdf.PdfWriter(ms))
         using (var doc = new iText.Kernel.Pdf.PdfDocument(reader, writer,
-            new iText.Kernel.Pdf.StampingProperties()))
+            new iText.Kernel.Pdf.StampingProperties().UseAppendMode()))
         {
             DrawStamp(doc, cert, signingTime, isTsp);
         }

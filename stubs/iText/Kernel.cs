@@ -2,6 +2,7 @@
 // PdfStampService/PadesSignatureService call; reading, writing and font embedding are done by PDFsharp 6.2.4.
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using PdfSharp.Drawing;
@@ -24,10 +25,12 @@ namespace iText.Kernel.Pdf
         public void Dispose() => stream.Flush();
     }
 
-    // PdfSigner always writes an incremental update (append mode); PdfDocument with a writer always rewrites the file.
+    // PdfSigner always writes an incremental update (append mode); PdfDocument with a writer writes one in append
+    // mode, else rewrites the file.
     public sealed class StampingProperties
     {
-        public StampingProperties UseAppendMode() => this;
+        internal bool Append;
+        public StampingProperties UseAppendMode() { Append = true; return this; }
     }
 
     public sealed class PdfDocument : IDisposable
@@ -37,13 +40,21 @@ namespace iText.Kernel.Pdf
         internal readonly List<Canvas.PdfCanvas> Canvases = [];
         internal readonly Dictionary<Font.PdfFont, Sharp.PdfItem> Type1Fonts = [];
         private readonly PdfWriter? _writer;
+        private readonly Dictionary<int, byte[]>? _read;   // append mode: each object as read
 
         public PdfDocument(PdfReader reader) { Reader = reader; Doc = reader.Open(Sharp.IO.PdfDocumentOpenMode.Import); }
 
-        // The stamp step (no append mode) lets PDFsharp write the whole document anew on Dispose.
+        // Without append mode PDFsharp writes the whole document anew on Dispose. In append mode the file is opened as
+        // PdfSigner opens it (Import keeps the object numbers, IDs and dates; Modify renews them all), then marked
+        // changeable, and Dispose writes an update.
         public PdfDocument(PdfReader reader, PdfWriter writer, StampingProperties properties)
         {
-            Reader = reader; _writer = writer; Doc = reader.Open(Sharp.IO.PdfDocumentOpenMode.Modify);
+            Reader = reader; _writer = writer;
+            Doc = reader.Open(properties.Append ? Sharp.IO.PdfDocumentOpenMode.Import : Sharp.IO.PdfDocumentOpenMode.Modify);
+            if (!properties.Append) return;
+            _read = Doc.Internals.GetAllObjects().ToDictionary(Sharp.Advanced.PdfInternals.GetObjectNumber, Bytes);
+            typeof(Sharp.PdfDocument).GetField("_openMode", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .SetValue(Doc, Sharp.IO.PdfDocumentOpenMode.Modify);
         }
 
         public PdfPage GetFirstPage() => new(this, Doc.Pages[0]);
@@ -52,7 +63,51 @@ namespace iText.Kernel.Pdf
         {
             if (_writer is null) return;
             foreach (var c in Canvases) c.Flush();
-            Doc.Save(_writer.Stream, false);
+            if (_read is null) Doc.Save(_writer.Stream, false);
+            else WriteUpdate(_writer.Stream, _read);
+        }
+
+        private byte[] Bytes(Sharp.PdfObject o) { var ms = new MemoryStream(); Doc.Internals.WriteObject(ms, o); return ms.ToArray(); }
+
+        // The original bytes, then the reachable objects that are new or changed, their xref section and a trailer
+        // that points back to the previous one: earlier signatures keep covering the bytes they signed.
+        private void WriteUpdate(Stream output, Dictionary<int, byte[]> read)
+        {
+            // PDFsharp completes the fonts (subset, widths) only when it saves; the update needs them complete too.
+            var fonts = typeof(Sharp.PdfDocument).GetProperty("FontTable", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Doc)!;
+            fonts.GetType().GetMethod("PrepareForSave", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(fonts, null);
+
+            var src = Reader.Bytes;
+            var text = Encoding.Latin1.GetString(src);
+            var prevXref = long.Parse(Regex.Match(text, @"startxref\s+(\d+)", RegexOptions.RightToLeft).Groups[1].Value);
+            var trailer = text[(int)prevXref..];
+            var t = trailer.IndexOf("trailer", StringComparison.Ordinal);
+            if (t >= 0) trailer = trailer[t..];
+            string Find(string pattern) => Regex.Match(trailer, pattern) is { Success: true } m ? m.Value : "";
+
+            var ms = new MemoryStream();
+            ms.Write(src);
+            if (src[^1] != '\n') ms.WriteByte((byte)'\n');
+            var xref = new SortedDictionary<int, (long Offset, int Gen)>();
+            foreach (var o in Doc.Internals.GetClosure(Doc.Internals.Catalog))
+            {
+                var bytes = Bytes(o);
+                int num = Sharp.Advanced.PdfInternals.GetObjectNumber(o);
+                if (read.TryGetValue(num, out var old) && old.AsSpan().SequenceEqual(bytes)) continue;
+                xref[num] = (ms.Position, Sharp.Advanced.PdfInternals.GenerationNumber(o));
+                ms.Write(bytes);
+            }
+            long xrefPos = ms.Position;
+            var sb = new StringBuilder("xref\n");
+            foreach (var (num, (off, gen)) in xref) sb.Append($"{num} 1\n{off:D10} {gen:D5} n\r\n");
+            var catalog = Doc.Internals.Catalog.Reference!;
+            int size = Math.Max(Doc.Internals.GetAllObjects().Max(Sharp.Advanced.PdfInternals.GetObjectNumber) + 1,
+                int.TryParse(Regex.Match(trailer, @"/Size\s+(\d+)").Groups[1].Value, out var n) ? n : 0);
+            sb.Append($"trailer\n<</Size {size}/Root {catalog.ObjectNumber} {catalog.GenerationNumber} R")
+              .Append(Find(@"/Info\s+\d+\s+\d+\s+R")).Append(Find(@"/ID\s*\[\s*<[0-9A-Fa-f]*>\s*<[0-9A-Fa-f]*>\s*\]"))
+              .Append($"/Prev {prevXref}>>\nstartxref\n{xrefPos}\n%%EOF\n");
+            ms.Write(Encoding.Latin1.GetBytes(sb.ToString()));
+            output.Write(ms.ToArray());
         }
     }
 

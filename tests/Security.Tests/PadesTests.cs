@@ -47,6 +47,14 @@ public class PadesTests
         Assert.True(result.GetProperty("valid").GetBoolean(), result.ToString());
         Assert.Contains("CN=Иван Петров", result.GetProperty("signerSubject").GetString());
 
+        // Signing again adds the stamp and signature as updates: the first signed revision stays byte for byte.
+        var twice = host.Ok(StringResources.GetString115(),
+            new { thumbprint = cert.Thumbprint, data = signed, format }).GetProperty("signature").GetString()!;
+        var once = Convert.FromBase64String(signed);
+        Assert.Equal(once, Convert.FromBase64String(twice)[..once.Length]);
+        result = host.Ok(StringResources.GetString123(), new { signature = twice, format });
+        Assert.True(result.GetProperty("valid").GetBoolean(), result.ToString());
+
         var tampered = Convert.FromBase64String(signed);
         tampered[7] ^= 0x01; // the header's version digit, inside the first signed range
         result = host.Ok(StringResources.GetString123(), new { signature = Convert.ToBase64String(tampered), format });

@@ -14,8 +14,8 @@ public sealed class CmsSignatureService
     public async Task<byte[]> SignAsync(string format, byte[] data, SigningKey key,
         string? tspUrl, bool detached = true, CancellationToken ct = default)
     {
-        var embed = !format.Equals("PKCS7", StringComparison.OrdinalIgnoreCase);
-        var cms = SignCms(data, key, embed, detached);
+        var cades = !format.Equals("PKCS7", StringComparison.OrdinalIgnoreCase);
+        var cms = SignCms(data, key, cades, detached);
 
         // Для CAdES-T — добавляем метку времени как timeStampToken в unsignedAttrs
         if (format.Equals("CAdES-T", StringComparison.OrdinalIgnoreCase))
@@ -124,7 +124,7 @@ public sealed class CmsSignatureService
         var signers = bcCms.GetSignerInfos().GetSigners().Cast<Org.BouncyCastle.Cms.SignerInformation>().ToList();
         if (signers.Count == 0) return cmsData;
 
-        var tsOid = new DerObjectIdentifier("1.2.840.113549.1.9.16.2.14");
+        var tsOid = new DerObjectIdentifier(TimestampHelper.TsTokenOid);
         var tsAsn1 = Asn1Object.FromByteArray(tsTokenBytes);
 
         var updated = signers.Select((s, i) =>

@@ -77,8 +77,8 @@ internal static class PdfStampService
         var ownerLines = WrapWords("Владелец: " + holder, innerW);
         float bh = (ownerLines.Count + 3 - 1) * step + BodyFs + 1f;
 
-        var pages = pdfDoc.GetFirstPage();
-        var mediaBox = pages.GetPageSizeWithRotation();
+        var firstPage = pdfDoc.GetFirstPage();
+        var mediaBox = firstPage.GetPageSizeWithRotation();
         float x = mediaBox.GetRight() - bw - Margin;
         float yBase = mediaBox.GetBottom() + Margin;
         float bodyBottom = yBase + Pad;
@@ -86,7 +86,7 @@ internal static class PdfStampService
         float yTop = hrLine + 2f;
         float hh = yTop + logoSize + Pad - yBase;    // высота рамки
 
-        var pc = new PdfCanvas(pages);
+        var pc = new PdfCanvas(firstPage);
 
         void DrawText(float fs, float tx, float ty, string text, bool bold)
         {
@@ -108,15 +108,15 @@ internal static class PdfStampService
         // Рамка (углы скруглены)
         pc.SaveState()
           .SetStrokeColor(Purple).SetLineWidth(0.6f)
-          .RoundRectangle(x, yBase, bw, hh, 4.0)
+          .RoundRectangle(x, yBase, bw, hh, Radius)
           .Stroke()
           .RestoreState();
 
-        // Логотип (5f — левый отступ логотипа и заголовка от рамки)
-        DrawLogo(pc, x + 5f, yTop, logoSize, Purple);
+        // Логотип (Pad — левый отступ логотипа и заголовка от рамки)
+        DrawLogo(pc, x + Pad, yTop, logoSize, Purple);
 
         // Заголовок справа от логотипа
-        float titleX = x + 5f + logoSize + 3f;      // 3f — промежуток логотипа и заголовка
+        float titleX = x + Pad + logoSize + 3f;      // 3f — промежуток логотипа и заголовка
         const float titleLineStep = TitleFs * TitleLd;
         float ty = yTop + logoSize - TitleFs;
         foreach (var line in titleLines)
@@ -128,13 +128,13 @@ internal static class PdfStampService
         // Разделительная линия
         pc.SaveState()
           .SetStrokeColor(Purple).SetLineWidth(0.3f)
-          .MoveTo(x + 5f, hrLine).LineTo(x + bw - 5f, hrLine)
+          .MoveTo(x + Pad, hrLine).LineTo(x + bw - Pad, hrLine)
           .Stroke()
           .RestoreState();
 
         // Тело (верхний отступ — 0.75 кегля от верхней границы области текста)
         const float firstMarginTop = BodyFs * 0.75f;
-        baseX = x + 5f;
+        baseX = x + Pad;
         baseY = bodyBottom + bh - firstMarginTop;
 
         foreach (var line in ownerLines) DrawBodyLine(line, true);
@@ -252,8 +252,8 @@ internal static class PdfStampService
         float w = 0f;
         foreach (char c in text)
         {
-            bool Cyr = c >= 0x0400 && c <= 0x04FF;
-            if (Cyr) w += CyrPw; else w += AsciiPw;
+            bool isCyrillic = c >= 0x0400 && c <= 0x04FF;
+            if (isCyrillic) w += CyrPw; else w += AsciiPw;
         }
         return w;
     }

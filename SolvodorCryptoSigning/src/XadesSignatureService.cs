@@ -15,12 +15,12 @@ public sealed class XadesSignatureService
 {
     static XadesSignatureService()
     {
-        System.Security.Cryptography.CryptoConfig.AddAlgorithm(typeof(XmlDsigSha256), "http://www.w3.org/2001/04/xmlenc#sha256");
-        System.Security.Cryptography.CryptoConfig.AddAlgorithm(typeof(XmlDsigSha384), "http://www.w3.org/2001/04/xmldsig-more#sha384");
-        System.Security.Cryptography.CryptoConfig.AddAlgorithm(typeof(XmlDsigSha512), "http://www.w3.org/2001/04/xmlenc#sha512");
-        System.Security.Cryptography.CryptoConfig.AddAlgorithm(typeof(XmlDsigRsaSha256), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
-        System.Security.Cryptography.CryptoConfig.AddAlgorithm(typeof(XmlDsigRsaSha384), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha384");
-        System.Security.Cryptography.CryptoConfig.AddAlgorithm(typeof(XmlDsigRsaSha512), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha512");
+        CryptoConfig.AddAlgorithm(typeof(XmlDsigSha256), "http://www.w3.org/2001/04/xmlenc#sha256");
+        CryptoConfig.AddAlgorithm(typeof(XmlDsigSha384), "http://www.w3.org/2001/04/xmldsig-more#sha384");
+        CryptoConfig.AddAlgorithm(typeof(XmlDsigSha512), "http://www.w3.org/2001/04/xmlenc#sha512");
+        CryptoConfig.AddAlgorithm(typeof(XmlDsigRsaSha256), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
+        CryptoConfig.AddAlgorithm(typeof(XmlDsigRsaSha384), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha384");
+        CryptoConfig.AddAlgorithm(typeof(XmlDsigRsaSha512), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha512");
     }
     private const string XadesNs = "http://uri.etsi.org/01903/v1.3.2#";
     private const string XmlDsNs = "http://www.w3.org/2000/09/xmldsig#";
@@ -31,8 +31,8 @@ public sealed class XadesSignatureService
                                         CancellationToken ct = default)
     {
         XmlDocument dataDoc = WrapInXmlDocument(data);
-        XmlDocument signed  = SignXml(dataDoc, key.Certificate!,
-                                       key.PrivateKey!, format, detached);
+        XmlDocument signed  = SignXml(dataDoc, key.Certificate,
+                                       key.PrivateKey, format, detached);
         byte[] result = SerializeDoc(signed);
 
         // XAdES-T: незапечатанный SignatureTimeStamp после того, как подпись готова
@@ -55,12 +55,12 @@ public sealed class XadesSignatureService
                                     .OfType<XmlElement>().FirstOrDefault()
                 ?? throw new Exception("В документе нет элемента Signature");
 
-            XadesSignedXml xml = new(detachedData is not null
+            XadesSignedXml signedXml = new(detachedData is not null
                 ? WrapInXmlDocument(detachedData) : doc);
-            xml.LoadXml(sigElem);
+            signedXml.LoadXml(sigElem);
 
             X509Certificate2? cert = null;
-            foreach (KeyInfoClause clause in xml.KeyInfo!)
+            foreach (KeyInfoClause clause in signedXml.KeyInfo!)
             {
                 if (clause is KeyInfoX509Data x509)
                 {
@@ -70,7 +70,7 @@ public sealed class XadesSignatureService
             }
             if (cert is null) return VerifyResult.Invalid("В KeyInfo нет сертификата");
 
-            bool ok = xml.CheckSignature(cert, false);
+            bool ok = signedXml.CheckSignature(cert, false);
             TspInfo? tsp = ExtractXadesTimestamp(doc);
             return new VerifyResult
             {
@@ -160,7 +160,7 @@ public sealed class XadesSignatureService
         if (sigValueElem is null) return signedBytes;
 
         // SignatureTimeStamp покрывает канонизированный элемент ds:SignatureValue (XAdES)
-        byte[] tspResp = await TimestampHelper.RequestAsync(
+        byte[] tsToken = await TimestampHelper.RequestAsync(
             tspUrl, SHA256.HashData(CanonicalSignatureValue(sigValueElem)), ct);
 
         XmlNamespaceManager ns = new(doc.NameTable);
@@ -178,7 +178,7 @@ public sealed class XadesSignatureService
             ?? AppendXades(doc, unsigned, "UnsignedSignatureProperties");
         XmlElement tsElem = AppendXades(doc, unsignedSig, "SignatureTimeStamp");
         AppendXades(doc, tsElem, "EncapsulatedTimeStamp").InnerText =
-            Convert.ToBase64String(tspResp);
+            Convert.ToBase64String(tsToken);
 
         return SerializeDoc(doc);
     }
@@ -329,12 +329,12 @@ public sealed class XadesSignatureService
                 "//xades:UnsignedSignatureProperties/xades:SignatureTimeStamp/xades:EncapsulatedTimeStamp",
                 ns) as XmlElement;
             if (tsElem is null) return null;
-            byte[] tspResp = Convert.FromBase64String(
+            byte[] tsToken = Convert.FromBase64String(
                 tsElem.InnerText.Trim().Replace("\r", "").Replace("\n", "").Replace(" ", ""));
             // Метка засчитывается, только если её отпечаток — от SignatureValue этой подписи
             XmlElement sigValueElem = doc.GetElementsByTagName("SignatureValue", XmlDsNs)
                 .OfType<XmlElement>().First();
-            return TimestampHelper.ExtractFromTokenBytes(tspResp, CanonicalSignatureValue(sigValueElem));
+            return TimestampHelper.ExtractFromTokenBytes(tsToken, CanonicalSignatureValue(sigValueElem));
         }
         catch { return null; }
     }
@@ -348,18 +348,18 @@ public sealed class XmlDsigSha256 : HashAlgorithm
 {
     private readonly SHA256 _h = SHA256.Create();
     public override void Initialize() => _h.Initialize();
-    protected override void HashCore(byte[] a, int o, int cb) => _h.TransformBlock(a, o, cb, null!, 0);
+    protected override void HashCore(byte[] array, int ibStart, int cbSize) => _h.TransformBlock(array, ibStart, cbSize, null!, 0);
     protected override byte[] HashFinal() { _h.TransformFinalBlock([], 0, 0); return _h.Hash!; }
-    protected override void Dispose(bool d) { if (d) _h.Dispose(); base.Dispose(d); }
+    protected override void Dispose(bool disposing) { if (disposing) _h.Dispose(); base.Dispose(disposing); }
 }
 /// <summary>SHA-384 хеш — HashAlgorithm (для CryptoHelpers.CreateDigest / Reference.Digest).</summary>
 public sealed class XmlDsigSha384 : HashAlgorithm
 {
     private readonly SHA384 _h = SHA384.Create();
     public override void Initialize() => _h.Initialize();
-    protected override void HashCore(byte[] a, int o, int cb) => _h.TransformBlock(a, o, cb, null!, 0);
+    protected override void HashCore(byte[] array, int ibStart, int cbSize) => _h.TransformBlock(array, ibStart, cbSize, null!, 0);
     protected override byte[] HashFinal() { _h.TransformFinalBlock([], 0, 0); return _h.Hash!; }
-    protected override void Dispose(bool d) { if (d) _h.Dispose(); base.Dispose(d); }
+    protected override void Dispose(bool disposing) { if (disposing) _h.Dispose(); base.Dispose(disposing); }
 }
 
 /// <summary>SHA-512 хеш — HashAlgorithm (для CryptoHelpers.CreateDigest / Reference.Digest).</summary>
@@ -367,9 +367,9 @@ public sealed class XmlDsigSha512 : HashAlgorithm
 {
     private readonly SHA512 _h = SHA512.Create();
     public override void Initialize() => _h.Initialize();
-    protected override void HashCore(byte[] a, int o, int cb) => _h.TransformBlock(a, o, cb, null!, 0);
+    protected override void HashCore(byte[] array, int ibStart, int cbSize) => _h.TransformBlock(array, ibStart, cbSize, null!, 0);
     protected override byte[] HashFinal() { _h.TransformFinalBlock([], 0, 0); return _h.Hash!; }
-    protected override void Dispose(bool d) { if (d) _h.Dispose(); base.Dispose(d); }
+    protected override void Dispose(bool disposing) { if (disposing) _h.Dispose(); base.Dispose(disposing); }
 }
 
 /// <summary>RSA-SHA256 SignatureDescription (для CryptoHelpers.CreateFromName / SignedInfo.SignatureMethod).</summary>

@@ -14,7 +14,7 @@ public static class Encryptor
     /// Envelope encryption payload → (AES-256-GCM, ephemeral AES key) + (RSA-OAEP recipient cert public key).
     /// Формат выхода: [keyBytesLen:4][encKey][iv:12][tag:16][ciphertext].
     /// </summary>
-    public static byte[] Encrypt(byte[] plaintext, System.Security.Cryptography.X509Certificates.X509Certificate2 recipientCert)
+    public static byte[] Encrypt(byte[] plaintext, X509Certificate2 recipientCert)
     {
         using var rsa = recipientCert.GetRSAPublicKey()
             ?? throw new InvalidOperationException("У сертификата нет открытого RSA-ключа");

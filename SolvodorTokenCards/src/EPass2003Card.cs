@@ -73,7 +73,7 @@ public sealed class EPass2003Card : ITokenCard
         for (int i = 0; i < raw.Count; i++)
         {
             var (fid, cert, label) = raw[i];
-            int keyId = i < keyIds.Count ? keyIds[i] : 0xA020;
+            int keyId = i < keyIds.Count ? keyIds[i] : DefaultSignKey;
             Log?.Invoke($"сертификат {fid:X4} «{label}» → ключ {keyId:X4}");
             list.Add(new CardCertificate
             {
@@ -94,7 +94,7 @@ public sealed class EPass2003Card : ITokenCard
         var ids = new List<int>();
         for (int id = KeyIdFirst; id <= KeyIdLast && ids.Count < Math.Max(wanted, 1); id += ObjectStep)
         {
-            int sw = MseProbe((ushort)id);
+            int sw = MseProbe(id);
             if (sw == 0x9000 || sw == 0x6982)   // есть, но для входа нужен PIN
                 ids.Add(id);
         }
@@ -107,7 +107,7 @@ public sealed class EPass2003Card : ITokenCard
      * умолчанию — 256 байт. */
     public byte[] Sign(byte[] hash, string algo, string pin, int keyId)
     {
-        int id = keyId == 0 ? 0xA020 : keyId;   // 0 — ключ подписи по умолчанию
+        int id = keyId == 0 ? DefaultSignKey : keyId;   // 0 — ключ подписи по умолчанию
         int size = 0x100;
         foreach (var c in ListCertificates())
             if (c.KeyId == id)
@@ -128,7 +128,7 @@ public sealed class EPass2003Card : ITokenCard
 
     public byte[] Decrypt(byte[] cipher, string padding, string pin, int keyId)
     {
-        int id = keyId == 0 ? 0xA020 : keyId;
+        int id = keyId == 0 ? DefaultSignKey : keyId;
         RefuseIfSignatureOnly(id);
         if (!Login(pin))
         {
@@ -185,19 +185,19 @@ public sealed class EPass2003Card : ITokenCard
 
         var keyInfo = r[..^2];
         var randCard = keyInfo[12..20];
-        var derIn = new byte[16];
-        keyInfo[16..20].CopyTo(derIn, 0);
-        randA[0..4].CopyTo(derIn, 4);
-        keyInfo[12..16].CopyTo(derIn, 8);
-        randA[4..8].CopyTo(derIn, 12);
+        var derivationData = new byte[16];
+        keyInfo[16..20].CopyTo(derivationData, 0);
+        randA[0..4].CopyTo(derivationData, 4);
+        keyInfo[12..16].CopyTo(derivationData, 8);
+        randA[4..8].CopyTo(derivationData, 12);
 
-        _skEnc = Ecb(InitKey, derIn);
-        _skMac = Ecb(InitKey, derIn);
+        _skEnc = Ecb(InitKey, derivationData);
+        _skMac = Ecb(InitKey, derivationData);
 
         var pad1 = Pad16(randA, randCard);
         // Криптограмма карты — байты 16..24 CBC от RandomA|RandomB.
-        var card31   = Cbc(_skEnc, pad1)[16..24];
-        if (!card31.SequenceEqual(keyInfo[20..28]))
+        var cardCryptogram = Cbc(_skEnc, pad1)[16..24];
+        if (!cardCryptogram.SequenceEqual(keyInfo[20..28]))
         {
             Log?.Invoke("криптограмма карты не совпала — у карты другие ключи");
             _skEnc = null;   // ключ сессии отброшен
@@ -205,19 +205,19 @@ public sealed class EPass2003Card : ITokenCard
         }
 
         // Криптограмма хоста — байты 16..24 CBC от RandomB|RandomA.
-        var cic    = Cbc(_skEnc, Pad16(randCard, randA))[16..24];
+        var hostCryptogram = Cbc(_skEnc, Pad16(randCard, randA))[16..24];
         var macBlk = new byte[16];
         new byte[] { 0x84, 0x82, 0x03, 0x00, 0x10 }.CopyTo(macBlk, 0);
-        cic.CopyTo(macBlk, 5);
+        hostCryptogram.CopyTo(macBlk, 5);
         macBlk[13] = 0x80;
-        var macVal = Cbc(_skMac, macBlk);
-        var cVcAuth = _aes ? macVal[..8] : macVal[8..16];
+        var mac = Cbc(_skMac, macBlk);
+        var hostMac = _aes ? mac[..8] : mac[8..16];
 
-        r = Card.Transmit(new byte[] { 0x84, 0x82, 0x03, 0x00, 0x10 }.Concat(cic).Concat(cVcAuth).ToArray(), out _);
+        r = Card.Transmit(new byte[] { 0x84, 0x82, 0x03, 0x00, 0x10 }.Concat(hostCryptogram).Concat(hostMac).ToArray(), out _);
         if (r == null || !IsOk(r)) { Log?.Invoke("verify_init_key отклонён"); _skEnc = null; return false; }
 
         _icv = new byte[16];
-        cVcAuth.CopyTo(_icv, 0);
+        hostMac.CopyTo(_icv, 0);
         return true;
     }
 
@@ -233,10 +233,10 @@ public sealed class EPass2003Card : ITokenCard
     {
         if (_skEnc == null) return (0x6985, Array.Empty<byte>());   // не открыт канал
         int block = Block;
-        const int cs = 4096;
-        var cBlk = new byte[cs];
+        const int macBufferSize = 4096;
+        var macInput = new byte[macBufferSize];
 
-        cBlk[0] = (byte)(cla | 0x0C); cBlk[1] = ins; cBlk[2] = p1; cBlk[3] = p2; cBlk[4] = 0x80;
+        macInput[0] = (byte)(cla | 0x0C); macInput[1] = ins; macInput[2] = p1; macInput[3] = p2; macInput[4] = 0x80;
 
         var encField = Array.Empty<byte>();
         if (data != null && data.Length > 0)
@@ -244,24 +244,24 @@ public sealed class EPass2003Card : ITokenCard
             var padded = new byte[((data.Length + 1 + block - 1) / block) * block];
             data.CopyTo(padded, 0); padded[data.Length] = 0x80;
             var cipher = Cbc(_skEnc!, padded);
-            int vbl = padded.Length + 1;
+            int valueLen = padded.Length + 1;
 
-            encField = (vbl <= 0x7E)
-                ? new byte[] { 0x87, (byte)vbl, 0x01 }.Concat(cipher).ToArray()
-                : new byte[] { 0x87, 0x82, (byte)(vbl >> 8), (byte)vbl, 0x01 }.Concat(cipher).ToArray();
+            encField = (valueLen <= 0x7E)
+                ? new byte[] { 0x87, (byte)valueLen, 0x01 }.Concat(cipher).ToArray()
+                : new byte[] { 0x87, 0x82, (byte)(valueLen >> 8), (byte)valueLen, 0x01 }.Concat(cipher).ToArray();
         }
 
-        var le3 = le == null ? Array.Empty<byte>() : new byte[] { 0x97, 0x01, (byte)(le.Value & 0xFF) };
-        var body = encField.Concat(le3).ToArray();
-        body.CopyTo(cBlk, block);
+        var leField = le == null ? Array.Empty<byte>() : new byte[] { 0x97, 0x01, (byte)(le.Value & 0xFF) };
+        var body = encField.Concat(leField).ToArray();
+        body.CopyTo(macInput, block);
 
-        int mLen;
-        if (body.Length == 0) mLen = block;
+        int macLen;
+        if (body.Length == 0) macLen = block;
         else
         {
-            cBlk[block + body.Length] = 0x80;
-            int mPadded = body.Length + 1;
-            mLen = mPadded % block == 0 ? mPadded + block : ((mPadded / block) + 1) * block + block;
+            macInput[block + body.Length] = 0x80;
+            int paddedLen = body.Length + 1;
+            macLen = paddedLen % block == 0 ? paddedLen + block : ((paddedLen / block) + 1) * block + block;
         }
 
         for (int i = block - 1; i >= 0; i--)
@@ -269,9 +269,9 @@ public sealed class EPass2003Card : ITokenCard
             if (_icv[i] == 0xFF) _icv[i] = 0x00; else { _icv[i]++; break; }
         }
 
-        var mVal = Cbc(_skMac!, cBlk[..mLen], _icv[..block]);
-        var cVcApdu = _aes ? mVal[(mLen - 16)..(mLen - 8)] : mVal[^8..];
-        var protectedApdu = body.Concat(new byte[] { 0x8E, 0x08 }).Concat(cVcApdu).ToArray();
+        var mac = Cbc(_skMac!, macInput[..macLen], _icv[..block]);
+        var apduMac = _aes ? mac[(macLen - 16)..(macLen - 8)] : mac[^8..];
+        var protectedApdu = body.Concat(new byte[] { 0x8E, 0x08 }).Concat(apduMac).ToArray();
 
         bool extended = protectedApdu.Length > 255;
         int lcBytes = extended ? 3 : 1;
@@ -327,16 +327,16 @@ public sealed class EPass2003Card : ITokenCard
             && Send(0x00, 0xA4, 0x00, 0x00, new byte[] { 0x20, 0x03 }).Sw == 0x9000;
     }
 
-    public int PinTriesLeft(byte kid = 0x01)
+    public int PinTriesLeft(byte kid = UserPin)
     {
         int sw = Send(0x00, 0x82, 0x01, (byte)(0x80 | kid), null, null).Sw;
         return (sw & 0xFFF0) == 0x63C0 ? sw & 0x0F : -1;
     }
 
-    public bool Login(string pin, byte kid = 0x01)
+    public bool Login(string pin, byte kid = UserPin)
     {
-        var (r1, challenge) = Send(0x00, 0x84, 0x00, 0x00, null, 8);
-        if (r1 != 0x9000 || challenge.Length < 8) { Log?.Invoke($"GET CHALLENGE {r1:X4}"); return false; }
+        var (swChallenge, challenge) = Send(0x00, 0x84, 0x00, 0x00, null, 8);
+        if (swChallenge != 0x9000 || challenge.Length < 8) { Log?.Invoke($"GET CHALLENGE {swChallenge:X4}"); return false; }
 
         var pinBytes = TokenPin.Bytes(pin);
         var key = new byte[24];
@@ -348,9 +348,9 @@ public sealed class EPass2003Card : ITokenCard
             using var e = des.CreateEncryptor(); mac = e.TransformFinalBlock(challenge[..8], 0, 8); }
         Array.Clear(key);
 
-        var (r2, _) = Send(0x00, 0x82, 0x01, (byte)(0x80 | kid), mac, null);
-        if (r2 != 0x9000) Log?.Invoke($"вход отклонён: {r2:X4}");
-        return r2 == 0x9000;
+        var (swVerify, _) = Send(0x00, 0x82, 0x01, (byte)(0x80 | kid), mac, null);
+        if (swVerify != 0x9000) Log?.Invoke($"вход отклонён: {swVerify:X4}");
+        return swVerify == 0x9000;
     }
 
     /* ---- чтение файлов: длина файла — тег 80 02 hi lo в ответе на SELECT -- */
@@ -418,8 +418,8 @@ public sealed class EPass2003Card : ITokenCard
     public byte[]? SignWithKeyRef(byte[] hash, byte keyRef)
     {
         if (MseProbeShortRef(keyRef) != 0x9000) return null;
-        var (sw4, sig) = Send(0x00, 0x2A, 0x80, 0x86, hash, 0);
-        if (sw4 != 0x9000 || sig.Length == 0) { Log?.Invoke($"PSO: {sw4:X4}"); return null; }
+        var (swSig, sig) = Send(0x00, 0x2A, 0x80, 0x86, hash, 0);
+        if (swSig != 0x9000 || sig.Length == 0) { Log?.Invoke($"PSO: {swSig:X4}"); return null; }
         return sig;
     }
 
@@ -434,7 +434,7 @@ public sealed class EPass2003Card : ITokenCard
         return sig;
     }
 
-    public byte[]? SignPkcs1(byte[] hash, string algo, int keyFid = 0xA020, int modulusBytes = 256)
+    public byte[]? SignPkcs1(byte[] hash, string algo, int keyFid = DefaultSignKey, int modulusBytes = 256)
     {
         var block = Pkcs1Block(hash, algo, modulusBytes);
         return SignWithKeyFid(block, keyFid);

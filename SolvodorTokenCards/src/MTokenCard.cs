@@ -24,7 +24,7 @@ public sealed class MTokenCard
 
     // ---------- сертификаты ----------
 
-    const byte ClaNormal = 0x80;          // READ FILE и SignCmd передаются с CLA=0x80
+    const byte ClaProprietary = 0x80;     // READ FILE и SignCmd передаются с CLA=0x80
     const byte InsReadFile = 0x44;        // READ FILE
     const byte P1ReadFile = 0x40;
     const byte InsSignCmd = 0x89,
@@ -204,7 +204,7 @@ public sealed class MTokenCard
     byte[]? GetChallenge(out string? error)
     {
         // Le asks for 16 challenge bytes, the PIN block length.
-        var r = _card.Transmit(new byte[] { 0x00, 0x84, 0x00, 0x00, (byte)PinBlockLen }, out error);
+        var r = _card.Transmit(new byte[] { 0x00, 0x84, 0x00, 0x00, PinBlockLen }, out error);
         // A response that is only a status word carries no challenge and counts as failure.
         if (r != null && IsOk(r) && r.Length > 2) return r[..^2];
         if (string.IsNullOrEmpty(error)) error = "карта не выдала challenge";
@@ -230,7 +230,7 @@ public sealed class MTokenCard
         if (data.Length < 256)
         {
             apdu = new byte[5 + data.Length + 1];
-            apdu[0] = ClaNormal; apdu[1] = InsSignCmd; apdu[2] = 1; apdu[3] = 0;
+            apdu[0] = ClaProprietary; apdu[1] = InsSignCmd; apdu[2] = 1; apdu[3] = 0;
             apdu[4] = (byte)data.Length;
             data.CopyTo(apdu, 5);
         }
@@ -239,7 +239,7 @@ public sealed class MTokenCard
             // Extended APDU: 0x00 then a two-byte Lc, and a two-byte Le of 0000 for the largest
             // response; needed for 2048-bit blocks, 6+256 bytes.
             apdu = new byte[7 + data.Length + 2];
-            apdu[0] = ClaNormal; apdu[1] = InsSignCmd; apdu[2] = 1; apdu[3] = 0;
+            apdu[0] = ClaProprietary; apdu[1] = InsSignCmd; apdu[2] = 1; apdu[3] = 0;
             apdu[4] = 0;
             apdu[5] = (byte)(data.Length >> 8);
             apdu[6] = (byte)data.Length;
@@ -282,7 +282,7 @@ public sealed class MTokenCard
         nameBytes.CopyTo(data, 3);
 
         var apdu = new byte[5 + data.Length + 1];
-        apdu[0] = ClaNormal; apdu[1] = InsReadFile; apdu[2] = P1ReadFile; apdu[3] = 0x00;
+        apdu[0] = ClaProprietary; apdu[1] = InsReadFile; apdu[2] = P1ReadFile; apdu[3] = 0x00;
         apdu[4] = (byte)data.Length;
         data.CopyTo(apdu, 5);
         // Le is the number of bytes requested from the given offset.

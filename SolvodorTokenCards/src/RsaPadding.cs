@@ -71,8 +71,7 @@ public static class RsaPadding
         for (uint counter = 0, written = 0; written < length; counter++)
         {
             var input = new byte[seed.Length + 4];
-            var span = new ReadOnlySpan<byte>(seed);
-            span.CopyTo(input.AsSpan(0));
+            seed.CopyTo(input, 0);
             input[^4] = (byte)(counter >> 24);
             input[^3] = (byte)(counter >> 16);
             input[^2] = (byte)(counter >> 8);

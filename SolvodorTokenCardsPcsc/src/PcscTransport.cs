@@ -176,7 +176,7 @@ public sealed class PcscTransport : IApduTransport, IDisposable
         private const string Win = "winscard.dll";
 
         [DllImport(Unix, EntryPoint = "SCardEstablishContext")]
-        private static extern int UnixEstablishContext(uint scope, nint r1, nint r2, out int ctx);
+        private static extern int UnixEstablishContext(uint scope, nint reserved1, nint reserved2, out int ctx);
         [DllImport(Unix, EntryPoint = "SCardReleaseContext")]
         private static extern int UnixReleaseContext(int ctx);
         [DllImport(Unix, EntryPoint = "SCardListReaders")]
@@ -195,7 +195,7 @@ public sealed class PcscTransport : IApduTransport, IDisposable
         // pcsc-lite on Linux declares DWORD as unsigned long and the handles as long: 8 bytes on
         // 64-bit Linux, where macOS keeps them at 32 bits.
         [DllImport(Unix, EntryPoint = "SCardEstablishContext")]
-        private static extern int LinuxEstablishContext(nuint scope, nint r1, nint r2, out nint ctx);
+        private static extern int LinuxEstablishContext(nuint scope, nint reserved1, nint reserved2, out nint ctx);
         [DllImport(Unix, EntryPoint = "SCardReleaseContext")]
         private static extern int LinuxReleaseContext(nint ctx);
         [DllImport(Unix, EntryPoint = "SCardListReaders")]
@@ -212,7 +212,7 @@ public sealed class PcscTransport : IApduTransport, IDisposable
             ref nuint protocol, byte[] atr, ref nuint atrLen);
 
         [DllImport(Win, EntryPoint = "SCardEstablishContext")]
-        private static extern int WinEstablishContext(uint scope, nint r1, nint r2, out nint ctx);
+        private static extern int WinEstablishContext(uint scope, nint reserved1, nint reserved2, out nint ctx);
         [DllImport(Win, EntryPoint = "SCardReleaseContext")]
         private static extern int WinReleaseContext(nint ctx);
         [DllImport(Win, EntryPoint = "SCardListReadersA")]
@@ -256,13 +256,13 @@ public sealed class PcscTransport : IApduTransport, IDisposable
         private static bool Windows => OperatingSystem.IsWindows();
         private static bool Linux => OperatingSystem.IsLinux();
 
-        internal static int EstablishContext(uint scope, nint r1, nint r2, out nint ctx)
+        internal static int EstablishContext(uint scope, nint reserved1, nint reserved2, out nint ctx)
         {
-            if (Windows) return WinEstablishContext(scope, r1, r2, out ctx);
-            if (Linux) return LinuxEstablishContext(scope, r1, r2, out ctx);
+            if (Windows) return WinEstablishContext(scope, reserved1, reserved2, out ctx);
+            if (Linux) return LinuxEstablishContext(scope, reserved1, reserved2, out ctx);
             // On macOS the handle comes back as int and is widened into the shared nint field, so callers
             // keep one handle type on every platform.
-            var rc = UnixEstablishContext(scope, r1, r2, out var c);
+            var rc = UnixEstablishContext(scope, reserved1, reserved2, out var c);
             ctx = c;
             return rc;
         }

@@ -15,9 +15,7 @@ public sealed class CompositeKeyProvider : ISigningKeyProvider
     {
         // The incoming sequence is copied once, so a lazy enumerable is not re-evaluated on every
         // call.
-        var list = new List<ISigningKeyProvider>();
-        list.AddRange(providers);
-        _providers = list;
+        _providers = providers.ToList();
     }
 
     /// <inheritdoc />

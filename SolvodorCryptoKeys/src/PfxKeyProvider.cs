@@ -35,10 +35,7 @@ public sealed class PfxKeyProvider : ISigningKeyProvider, IKeyImport
     /// <inheritdoc />
     public Task<IReadOnlyList<SigningCertificateInfo>> ListAsync(CancellationToken ct = default)
     {
-        var list = new List<SigningCertificateInfo>();
-        list.AddRange(_certs.Values.Select(ToInfo));
-
-        return Task.FromResult<IReadOnlyList<SigningCertificateInfo>>(list);
+        return Task.FromResult<IReadOnlyList<SigningCertificateInfo>>(_certs.Values.Select(ToInfo).ToList());
     }
 
     /// <inheritdoc />
@@ -75,14 +72,14 @@ public sealed class PfxKeyProvider : ISigningKeyProvider, IKeyImport
     /// For non-RSA keys KeySize stays 0 and the algorithm is the OID friendly name, or "Unknown"
     /// when it has none.
     /// </summary>
-    private static SigningCertificateInfo ToInfo(X509Certificate2 c)
+    private static SigningCertificateInfo ToInfo(X509Certificate2 cert)
     {
         var size = 0;
-        var algorithm = c.PublicKey.Oid.FriendlyName ?? "Unknown";
+        var algorithm = cert.PublicKey.Oid.FriendlyName ?? "Unknown";
 
         // The public key object is disposed right after reading KeySize, so only plain values end
         // up in the record.
-        using (var rsa = c.GetRSAPublicKey())
+        using (var rsa = cert.GetRSAPublicKey())
         {
             if (rsa is not null)
             {
@@ -93,14 +90,14 @@ public sealed class PfxKeyProvider : ISigningKeyProvider, IKeyImport
 
         return new SigningCertificateInfo
         {
-            Thumbprint = c.Thumbprint,
-            Subject = c.Subject,
-            Issuer = c.Issuer,
-            NotBefore = c.NotBefore.ToUniversalTime(),
-            NotAfter = c.NotAfter.ToUniversalTime(),
+            Thumbprint = cert.Thumbprint,
+            Subject = cert.Subject,
+            Issuer = cert.Issuer,
+            NotBefore = cert.NotBefore.ToUniversalTime(),
+            NotAfter = cert.NotAfter.ToUniversalTime(),
             KeyAlgorithm = algorithm,
             KeySize = size,
-            RawData = c.RawData
+            RawData = cert.RawData
         };
     }
 }

@@ -82,9 +82,9 @@ public sealed class CardCertificateLocator
 
         // 2048 is used when the certificate carries no RSA public key.
         var keySize = 2048;
-        using (var matchedKey = matchedCert.GetRSAPublicKey())
+        using (var publicKey = matchedCert.GetRSAPublicKey())
         {
-            if (matchedKey is not null) keySize = matchedKey.KeySize;
+            if (publicKey is not null) keySize = publicKey.KeySize;
         }
         // With a null PIN an empty-resource value is passed; the holder's third argument records
         // whether a PIN was supplied.
@@ -95,7 +95,7 @@ public sealed class CardCertificateLocator
 
     // Enumerates every card certificate across PC/SC readers. A card-level failure is skipped;
     // a scan stops early once the callback returns true.
-    private void Enumerate(Func<string, string, CardCertificate, bool> found)
+    private void Enumerate(Func<string, string, CardCertificate, bool> onCertificate)
     {
         // Reader listing happens before taking the lock, and a listing failure yields no results
         // instead of throwing.
@@ -143,7 +143,7 @@ public sealed class CardCertificateLocator
                     foreach (var cert in card.ListCertificates())
                     {
                         // Returning here exits through finally, so the lock is still released.
-                        if (found(reader, card.Name, cert)) return;
+                        if (onCertificate(reader, card.Name, cert)) return;
                     }
                 }
                 catch (Exception ex)
@@ -169,15 +169,15 @@ public sealed class CardCertificateLocator
     {
         private readonly string _deviceId;
         private readonly int _keyId;
-        private readonly string _reason;
+        private readonly string _pin;
         private readonly int _keySize;
         private readonly ILogger _logger;
 
-        public TokenRsa(string deviceId, int keyId, string reason, int keySize, ILogger logger)
+        public TokenRsa(string deviceId, int keyId, string pin, int keySize, ILogger logger)
         {
             _deviceId = deviceId;
             _keyId = keyId;
-            _reason = reason;
+            _pin = pin;
             _keySize = keySize;
             _logger = logger;
         }
@@ -200,20 +200,20 @@ public sealed class CardCertificateLocator
                 throw new CryptographicException(StringResources.GetString138());
             }
             return WithTransportCard(card =>
-                card.Sign(hash, hashAlgorithm.Name ?? StringResources.GetString146(), _reason, _keyId));
+                card.Sign(hash, hashAlgorithm.Name ?? StringResources.GetString146(), _pin, _keyId));
         }
 
         public override byte[] Decrypt(byte[] data, RSAEncryptionPadding padding)
         {
             // Only OAEP-SHA256 and PKCS#1 v1.5 are accepted; each maps to a name passed to the
             // card.
-            var oaepHash = padding == RSAEncryptionPadding.OaepSHA256
+            var paddingName = padding == RSAEncryptionPadding.OaepSHA256
                 ? StringResources.GetString139()
                 : padding == RSAEncryptionPadding.Pkcs1
                     ? StringResources.GetString140()
                     : throw new CryptographicException(StringResources.GetString141());
 
-            return WithTransportCard(card => card.Decrypt(data, oaepHash, _reason, _keyId));
+            return WithTransportCard(card => card.Decrypt(data, paddingName, _pin, _keyId));
         }
 
         private T WithTransportCard<T>(Func<ITokenCard, T> action)

@@ -223,15 +223,15 @@ public sealed class CryptoRequestHandler
         var tokenHit = _tokens.FindCertificateByThumbprint(thumbprint);
         if (tokenHit is not null)
         {
-            source = tokenHit.Value.Item2;
-            return tokenHit.Value.Item1;
+            source = tokenHit.Value.Source;
+            return tokenHit.Value.Cert;
         }
 
         var cardHit = _cardCerts.FindCertificate(thumbprint, deviceId);
         if (cardHit is not null)
         {
-            source = cardHit.Value.Item2;
-            return cardHit.Value.Item1;
+            source = cardHit.Value.Device;
+            return cardHit.Value.Cert;
         }
 
         var (cert, storeSource) = _certStore.FindCertificateWithStore(thumbprint);

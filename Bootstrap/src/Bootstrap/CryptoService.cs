@@ -48,13 +48,13 @@ public sealed class CryptoService
         if (deviceId is not null)
         {
             using var bound = _locator.OpenRsaKey(thumbprint, effectivePin, deviceId)
-                ?? throw new System.InvalidOperationException(StringResources.GetString57() + thumbprint);
-            if (bound.GetAsymmetricKey() is not RSA brsa)
+                ?? throw new InvalidOperationException(StringResources.GetString57() + thumbprint);
+            if (bound.GetAsymmetricKey() is not RSA boundRsa)
             {
-                throw new System.InvalidOperationException(StringResources.GetString58());
+                throw new InvalidOperationException(StringResources.GetString58());
             }
 
-            return Encryptor.Decrypt(cipher, brsa);
+            return Encryptor.Decrypt(cipher, boundRsa);
         }
 
         // Device unknown to the caller: probe known readers cheaply first.
@@ -63,9 +63,9 @@ public sealed class CryptoService
             // Returns null when no present card holds the certificate, which falls through to the
             // session lookup below.
             using var probe = _locator.OpenRsaKey(thumbprint, effectivePin, null);
-            if (probe?.GetAsymmetricKey() is RSA p)
+            if (probe?.GetAsymmetricKey() is RSA probeRsa)
             {
-                return Encryptor.Decrypt(cipher, p);
+                return Encryptor.Decrypt(cipher, probeRsa);
             }
         }
         catch (NotSupportedException)
@@ -77,7 +77,7 @@ public sealed class CryptoService
         using var opened = SigningKeyProvider.OpenSigningKey(thumbprint, effectivePin, null);
         if (opened.GetAsymmetricKey() is not RSA rsa)
         {
-            throw new System.InvalidOperationException(StringResources.GetString58());
+            throw new InvalidOperationException(StringResources.GetString58());
         }
 
         return Encryptor.Decrypt(cipher, rsa);
@@ -87,25 +87,14 @@ public sealed class CryptoService
     public static byte[] EncryptAesGcm(byte[] plain, byte[] key)
     {
         // A fresh 12-byte nonce per call; reusing a nonce with the same key breaks GCM.
-        var nonce = System.Security.Cryptography.RandomNumberGenerator.GetBytes(12);
+        var nonce = RandomNumberGenerator.GetBytes(12);
         var tag = new byte[16];
         var ciphertext = new byte[plain.Length];
         // Tag size 16 must match the tag length that DecryptAesGcm slices out.
         using var aes = new AesGcm(key, 16);
         aes.Encrypt(nonce, plain, ciphertext, tag);
         // Output is 28 bytes longer than the plaintext, e.g. 100 plain bytes give 128.
-        var result = new byte[nonce.Length + tag.Length + ciphertext.Length];
-        var offset = 0;
-        ReadOnlySpan<byte> nonceSpan = nonce;
-        nonceSpan.CopyTo(result.AsSpan(offset, nonceSpan.Length));
-        offset += nonceSpan.Length;
-        ReadOnlySpan<byte> tagSpan = tag;
-        tagSpan.CopyTo(result.AsSpan(offset, tagSpan.Length));
-        offset += tagSpan.Length;
-        ReadOnlySpan<byte> cipherSpan = ciphertext;
-        cipherSpan.CopyTo(result.AsSpan(offset, cipherSpan.Length));
-        offset += cipherSpan.Length;
-        return result;
+        return [.. nonce, .. tag, .. ciphertext];
     }
 
     /// <summary>AES-GCM decrypts a payload produced by <see cref="EncryptAesGcm"/>.</summary>

@@ -23,10 +23,10 @@ internal static class HardwareKeyProvider
     /// <exception cref="CryptographicException">
     /// Thrown when no usable private key could be acquired for this certificate.
     /// </exception>
-    internal static (AsymmetricAlgorithm Key, bool Disposable) GetPrivateKey(
+    internal static (AsymmetricAlgorithm Key, bool PinApplied) GetPrivateKey(
         X509Certificate2 cert, string? pin)
     {
-        // 1. Try RSA
+        // Try RSA
         var rsa = cert.GetRSAPrivateKey();
         // RSA is tried before ECDsa, so a certificate is never given an EC key when an RSA key is
         // present.
@@ -34,16 +34,16 @@ internal static class HardwareKeyProvider
         {
             // The flag returned is true only when a PIN was set on a CNG key. The key is returned
             // either way.
-            var shouldDispose = ApplyPin(rsa, pin);
-            return (rsa, shouldDispose);
+            var pinApplied = ApplyPin(rsa, pin);
+            return (rsa, pinApplied);
         }
 
-        // 2. Try ECDsa
+        // Try ECDsa
         var ecdsa = cert.GetECDsaPrivateKey();
         if (ecdsa is not null)
         {
-            var shouldDispose = ApplyPin(ecdsa, pin);
-            return (ecdsa, shouldDispose);
+            var pinApplied = ApplyPin(ecdsa, pin);
+            return (ecdsa, pinApplied);
         }
 
         // This is reached when the certificate has no associated private key, or when the provider

@@ -40,8 +40,8 @@ public static class SigningKeyProvider
         try
         {
             X509Certificate2 cert = Certificates.FindCertificate(thumbprint);
-            (AsymmetricAlgorithm key, bool isHardware) = HardwareKeyProvider.GetPrivateKey(cert, effectivePin);
-            return new KeyMaterialHolder(cert, key, isHardware, new IDisposable[] { key });
+            (AsymmetricAlgorithm key, bool pinApplied) = HardwareKeyProvider.GetPrivateKey(cert, effectivePin);
+            return new KeyMaterialHolder(cert, key, pinApplied, new IDisposable[] { key });
         }
         catch (CryptographicException)
         {

@@ -85,7 +85,7 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
 
         // Only slots with a token present are searched, so an ID for an empty slot reports not
         // found.
-        ISlot? slot = lib.GetSlotList(SlotsType.WithTokenPresent).FirstOrDefault(s => s.SlotId == slotId)
+        ISlot slot = lib.GetSlotList(SlotsType.WithTokenPresent).FirstOrDefault(s => s.SlotId == slotId)
                        ?? throw new InvalidOperationException(FormattableString.Invariant($"{StringResources.GetString95()}{slotId}{StringResources.GetString96()}"));
 
         using ISession session = slot.OpenSession(SessionType.ReadOnly);
@@ -113,8 +113,8 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
                     if (der == null || der.Length == 0)
                         continue;
 
-                    using X509Certificate2 signingCert = X509CertificateLoader.LoadCertificate(der);
-                    results.Add(CertificateService.ToDto(signingCert, FormattableString.Invariant($"{StringResources.GetString97()}{slotId}"), null, null));
+                    using X509Certificate2 cert = X509CertificateLoader.LoadCertificate(der);
+                    results.Add(CertificateService.ToDto(cert, FormattableString.Invariant($"{StringResources.GetString97()}{slotId}"), null, null));
                 }
                 catch (Exception ex)
                 {
@@ -484,7 +484,7 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
     }
 
     /// <summary>
-    /// Logs out a P#11 session. Failures are non-fatal.
+    /// Logs out a PKCS#11 session. Failures are non-fatal.
     /// </summary>
     private void CloseSession(ISession session)
     {

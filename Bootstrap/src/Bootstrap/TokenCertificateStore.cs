@@ -305,6 +305,39 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
     }
 
     /// <summary>
+    /// Finds the X.509 certificate with the given thumbprint in the session, with its CKA_ID, by
+    /// which the private key is looked up. Certificates that don't match are disposed; the caller
+    /// owns the one returned.
+    /// </summary>
+    private static X509Certificate2? FindCertificate(ISession session, string thumbprint, out byte[]? keyId)
+    {
+        List<IObjectAttribute> certAttrs =
+        [
+            session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE),
+            session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509),
+        ];
+        foreach (IObjectHandle h in session.FindAllObjects(certAttrs))
+        {
+            // CKA_ID is read together with the certificate so the private key can be
+            // looked up by the same ID.
+            List<IObjectAttribute> attrs = session.GetAttributeValue(h, [CKA.CKA_VALUE, CKA.CKA_ID]);
+            byte[]? der = attrs[0].GetValueAsByteArray();
+            if (der == null || der.Length == 0)
+                continue;
+
+            X509Certificate2 cert = X509CertificateLoader.LoadCertificate(der);
+            if (string.Equals(cert.Thumbprint, thumbprint, StringComparison.OrdinalIgnoreCase))
+            {
+                keyId = attrs[1].GetValueAsByteArray();
+                return cert;
+            }
+            cert.Dispose();
+        }
+        keyId = null;
+        return null;
+    }
+
+    /// <summary>
     /// Opens the private key of the certificate with the given thumbprint on a
     /// token of the given library, logging in with the PIN. The returned holder
     /// owns the library and the session.
@@ -323,32 +356,7 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
                 ISession? session = slot.OpenSession(SessionType.ReadOnly);
                 try
                 {
-                    List<IObjectAttribute> certAttrs =
-                    [
-                        session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE),
-                        session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509),
-                    ];
-                    List<IObjectHandle> certHandles = session.FindAllObjects(certAttrs);
-                    X509Certificate2? signingCert = null;
-                    byte[]? keyId = null;
-                    foreach (IObjectHandle h in certHandles)
-                    {
-                        // CKA_ID is read together with the certificate so the private key can be
-                        // looked up by the same ID.
-                        List<IObjectAttribute> attrs = session.GetAttributeValue(h, [CKA.CKA_VALUE, CKA.CKA_ID]);
-                        byte[]? der = attrs[0].GetValueAsByteArray();
-                        if (der == null || der.Length == 0)
-                            continue;
-
-                        X509Certificate2 cert = X509CertificateLoader.LoadCertificate(der);
-                        if (string.Equals(cert.Thumbprint, thumbprint, StringComparison.OrdinalIgnoreCase))
-                        {
-                            signingCert = cert;
-                            keyId = attrs[1].GetValueAsByteArray();
-                            break;
-                        }
-                        cert.Dispose();
-                    }
+                    X509Certificate2? signingCert = FindCertificate(session, thumbprint, out byte[]? keyId);
 
                     // With no match in this slot, the next slot is tried. After the last slot,
                     // PrivateKeyNotFoundException sends the caller to the next library.
@@ -449,26 +457,9 @@ public sealed class TokenCertificateStore(ILogger<TokenCertificateStore> logger)
         session.Login(CKU.CKU_USER, pin);
         try
         {
-            List<IObjectAttribute> certAttrs =
-            [
-                session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE),
-                session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509),
-            ];
-            // The key is the one whose CKA_ID is the certificate's, as in OpenSigningKeyWithPin.
-            byte[]? keyId = null;
-            foreach (IObjectHandle h in session.FindAllObjects(certAttrs))
-            {
-                List<IObjectAttribute> attrs = session.GetAttributeValue(h, [CKA.CKA_VALUE, CKA.CKA_ID]);
-                byte[]? der = attrs[0].GetValueAsByteArray();
-                if (der == null || der.Length == 0)
-                    continue;
-                using X509Certificate2 cert = X509CertificateLoader.LoadCertificate(der);
-                if (string.Equals(cert.Thumbprint, thumbprint, StringComparison.OrdinalIgnoreCase))
-                {
-                    keyId = attrs[1].GetValueAsByteArray();
-                    break;
-                }
-            }
+            // The key is the one whose CKA_ID is the certificate's, as in OpenSigningKeyWithPin;
+            // the certificate itself isn't needed.
+            FindCertificate(session, thumbprint, out byte[]? keyId)?.Dispose();
             IObjectHandle key = FindPrivateKey(session, keyId)
                 ?? throw new InvalidOperationException(StringResources.GetString107());
 
